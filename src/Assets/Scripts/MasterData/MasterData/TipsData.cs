@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class TipsData
+{
+    public int id;
+    public string description;
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+
+public class NotchCanvas : MonoBehaviour
+{
+
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}
