@@ -87,7 +87,7 @@ public class MapObject
         if (statusEffectImage == null)
         {
             Image masterImage = Resources.Load<Image>("Prefabs/IconStatus");
-            this.statusEffectImage = Instantiator.Do(masterImage);
+            this.statusEffectImage = Instantiator.Do<Image>(masterImage);
             this.statusEffectImage.transform.SetParent(this.GetImage().transform);
             this.statusEffectImage.GetComponent<RectTransform>().anchoredPosition = new Vector2(47.42f, 55.40f);
         }

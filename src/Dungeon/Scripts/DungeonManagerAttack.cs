@@ -77,7 +77,7 @@ public partial class DungeonManager
             imageFireEffect.GetComponent<RectTransform>().Rotate(new Vector3(0.0f, 0.0f, -GetRotation(Utility.GetDirectionType(direction))));
             imageFireEffect.gameObject.SetActive(false);
             if (attackedTarget != null) {
-                ShowEffect(actor, EffectType.Explosion, new List<Vector2>() { attackedTarget.GetPosition() }, null);
+                ShowEffect(actor, Const.EffectType.Explosion, new List<Vector2>() { attackedTarget.GetPosition() }, null);
                 int damage = 40;
                 Item shield = player.GetEquip(Const.ItemType.Shield);
                 if ((attackedTarget.characterType == Const.CharacterType.Player) && (shield != null) && shield.master.effect_type == Const.ItemEffectType.DragonKiller) {
@@ -209,8 +209,8 @@ public partial class DungeonManager
         if(item.GetAmount() <= 0) {
             StartCoroutine(CWaitForTurn(0.5f, () => {
                 dungeonUIManager.Message($"{item.GetOriginNameWithColor()}は欠陥品だった。");
-                dungeonUIManager.Message($"{item.master.name}は消え去った。");
-                dungeonUIManager.Message($"{item.master.name}を壊してしまった。");
+                dungeonUIManager.Message($"{item.master.item_name}は消え去った。");
+                dungeonUIManager.Message($"{item.master.item_name}を壊してしまった。");
                 player.RemoveItem(item);
                 StartCoroutine(CWaitForTurn(0.8f, delegate () { turn.Finish(); ; }));
             }));

@@ -327,7 +327,7 @@ public partial class DungeonManager : MonoBehaviour {
 			if (target.IsAlive() && target.IsExplosionable()) {
 				target.SetFreeze(true);
 				target.Bomb();
-				InterruptCurrentTurn(new Turn(AttackByExplosion, target), turnQueue);
+				InterruptCurrentTurn(new Turn(AttackByExplosion, target, null), turnQueue);
 				callback();
 			} else if (attackResult.isLevelUp) {
 				LevelUp(() => {
@@ -406,7 +406,7 @@ public partial class DungeonManager : MonoBehaviour {
 			return;
 		}
 		isUpdate = true;
-		turnPlayerQueue.Enqueue(new Turn(AttackByThrow, item, player));
+		turnPlayerQueue.Enqueue(new Turn(AttackByThrow, item, player, null));
 		player.isAttacked = true;
 		if (player.IsConfuse()) {
 			SetRandomDirection();
@@ -422,7 +422,7 @@ public partial class DungeonManager : MonoBehaviour {
 		if (player.IsConfuse()) {
 			SetRandomDirection();
 		}
-		turnPlayerQueue.Enqueue(new Turn(AttackByStaff, item, player));
+		turnPlayerQueue.Enqueue(new Turn(AttackByStaff, item, player, null));
 		player.isAttacked = true;
 		ProcessTurn(false);
 	}
@@ -443,7 +443,7 @@ public partial class DungeonManager : MonoBehaviour {
 	 */
 	private void ShotArrow(Item item) {
 		isUpdate = true;
-		turnPlayerQueue.Enqueue(new Turn(AttackByArrow, item, player));
+		turnPlayerQueue.Enqueue(new Turn(AttackByArrow, item, player, null));
 		player.isAttacked = true;
 		if (player.IsConfuse()) {
 			SetRandomDirection();

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using UnityEngine.EventSystems;
 using GoogleMobileAds.Api;
 
 public class TownManager : MonoBehaviour

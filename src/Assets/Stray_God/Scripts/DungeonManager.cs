@@ -10,7 +10,6 @@ using System;
 
 using GoogleMobileAds.Api;
 
-using SgLib;
 
 public partial class DungeonManager : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 public class DungeonMap {
     public List<MapPath> mapPathList;
@@ -470,5 +469,10 @@ public class DungeonMap {
 
     public bool IsGoal(Vector2 position) {
         return this.GetOrnamentType(position) == Const.OrnamentType.Goal;
+    }
+
+    // 水の地形か（地形の種類の名前で判定。今の地形は床と壁 Wall_ だけなので水は無い）
+    public bool IsWater(Vector2 position) {
+        return this.GetFieldType(position).ToString().StartsWith("Water");
     }
 }

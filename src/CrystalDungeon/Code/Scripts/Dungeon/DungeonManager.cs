@@ -1,9 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MyDefineLib;
-using Master;
-using Spine.Unity;
 using System;
 
 /// <summary>
@@ -574,7 +571,7 @@ public partial class DungeonManager : MonoBehaviour
                 return;
             }
 
-            ProcessTurn();
+            ProcessTurn(false);
         }
     }
 
@@ -661,7 +658,7 @@ public partial class DungeonManager : MonoBehaviour
         turn.Finish();
     }
 
-    private void ShowEffect(Character actor, int effectType, List<Vector2> positionList, ITurn turn, Color color = default(Color))
+    private void ShowEffect(Character actor, int effectType, List<Vector2> positionList, ITurn turn = null, Color color = default(Color))
     {
         // アクターが死んでいるか、動けない状態であるか、敵ならアクティブキャラクターリストにいないならガードする
         if (actor.IsDead() || actor.IsFreeze() || actor.characterType == Const.CharacterType.Enemy && !activeCharacterList.Contains(actor))

@@ -386,7 +386,7 @@ public partial class DungeonManager : MonoBehaviour {
 			Utility.GetAroundPositions(actor.GetPosition()).ForEach((v) => {
 				if(dungeonMap.IsWater(v)) {
 					Item itemBread = new Item(609, false);
-					itemBread.count = 7;
+					itemBread.SetAmount(7);
 					dungeonMap.GetMapParts(v).SetOrnament(itemBread);
 				}
 			});
@@ -550,7 +550,7 @@ public partial class DungeonManager : MonoBehaviour {
 			ResultAttack result = actor.Attack(target, false);
 			SetDamage(CCharacterAttack, actor, target, () => {
 				effectData.effect_type = Const.ItemEffectType.Heal;
-				effectData.effect_amount = result.value;
+				effectData.effect_amount = result.damage;
 				UseStaff(effectData, useItem, target, target, () => {
 					callback.Invoke();
 				});

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// デバッグ用のセーブ・ロードポップアップ
+/// </summary>
+public class DebugSaveAndLoadPopup : MonoBehaviour
+{
+}
