@@ -28,6 +28,7 @@ public class TitleManager : MonoBehaviour
         characterSprites = Resources.LoadAll<Sprite>("Player/player");
         characterSpriteIndex = 0;
         startButton.onClick.AddListener(JudgeTownOrDungeon);
+        deleteButton.onClick.AddListener(DeleteGlobalData);
         popup.HideCloseButton();
         confirmPopup.HideCloseButton();
         GlobalData.SoundManager.Play("main_theme");
