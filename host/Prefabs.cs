@@ -28,8 +28,8 @@ static class Prefabs
             PopupButton = Asset("Assets/PopupButton", Ui.Button(null, "PopupButton", ""));
             SelectButton = Asset("Assets/SelectButton", Ui.Button(null, "SelectButton", ""));
             ItemListButton = Asset("Assets/ItemListButton", Ui.Button(null, "ItemListButton", ""));
-            PriceObject = Ui.Child(null, "Price");
-            Ui.Text(PriceObject.transform, "Price");
+            // The price text is the object itself (the item list window fills it while the list is still closed).
+            PriceObject = Ui.Text(null, "Price").gameObject;
             Asset("Assets/PriceObject", PriceObject.transform);
             Field = Asset("Assets/Field", Ui.Image(null, "Field")).gameObject;
             DamageEffect = Asset("Assets/DamageEffect", Ui.Child(null, "DamageEffect").AddComponent<DamageEffect>());

@@ -89,11 +89,9 @@ static class Scenes
     {
         GameObject list = null, priceArea = null;
         ItemListWindow itemList = Ui.Popup(ui, "ItemListWindow", true, false, window => list = Ui.Child(window, "ItemList")).gameObject.AddComponent<ItemListWindow>();
-        description = Ui.Popup(ui, "ItemDescriptionWindow", true, true, window =>
-        {
-            priceArea = Ui.Child(window, "PriceArea");
-            Ui.Text(priceArea.transform, "Price");
-        }).gameObject.AddComponent<ItemDescriptionWindow>();
+        // The price area is its text (filled while the window is still closed).
+        description = Ui.Popup(ui, "ItemDescriptionWindow", true, true, window => priceArea = Ui.Text(window, "PriceArea").gameObject)
+            .gameObject.AddComponent<ItemDescriptionWindow>();
         Ui.Set(description, ("priceArea", priceArea));
         Ui.Set(itemList, ("prefabItemListButton", Prefabs.ItemListButton), ("prefabPriceObject", Prefabs.PriceObject),
             ("itemListObject", list), ("itemDescriptionWindow", description));

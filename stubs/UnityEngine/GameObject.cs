@@ -86,10 +86,18 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        // The object itself is searched whether it is active or not (as in Unity), then its children.
         internal T FindInChildren<T>(bool includeInactive)
         {
+            foreach (Component component in components)
+            {
+                if (component is T match) return match;
+            }
             var found = new List<T>();
-            Collect(found, includeInactive, true, false);
+            foreach (Transform child in transform.children)
+            {
+                if (found.Count == 0) child.gameObject.Collect(found, includeInactive, true, false);
+            }
             return found.Count > 0 ? found[0] : default;
         }
 

@@ -1,0 +1,177 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using GoogleMobileAds.Api;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The Tips screen, entering the dungeon, moving and the stairs, played through the host's scenes.
+[Collection("Engine")]
+public class DungeonTests
+{
+    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+    static DungeonManager Manager => Object.FindObjectsOfType<DungeonManager>()[0];
+    static T Get<T>(object owner, string name) => (T)owner.GetType().GetField(name, Private | BindingFlags.Public).GetValue(owner);
+    static Player Hero => Get<Player>(Manager, "player");
+    static List<Enemy> Enemies => Get<List<Enemy>>(Manager, "enemies");
+    static DungeonMap Map => Get<DungeonMap>(Manager, "dungeonMap");
+
+    static string Play(params string[] commands)
+    {
+        foreach (string command in commands) Host.Run(command);
+        return Host.Run("show");
+    }
+
+    // The dungeon chosen at the entrance, up to the Tips screen.
+    static string ToTips(string dungeon = "はじまりの洞窟")
+    {
+        SaveAndLoader.DeleteDungeonSaveData(0);
+        Host.Start();
+        return Play("tap TAP TO START", "tap ダンジョン", "tap " + dungeon, "tap 決定");
+    }
+
+    // The first floor without its enemies.
+    static Player EnterWithoutEnemies()
+    {
+        ToTips();
+        Host.Run("wait 10");
+        foreach (Enemy enemy in Enemies) Object.Destroy(enemy.GetImage().gameObject);
+        Enemies.Clear();
+        return Hero;
+    }
+
+    static IEnumerable<Vector2> Cells() => Enumerable.Range(0, Map.mapSizeWidth).SelectMany(x => Enumerable.Range(0, Map.mapSizeHeight).Select(y => new Vector2(x, y)));
+
+    // A short touch on a pad button: the finger is lifted once the hero has moved.
+    static string Tap(Const.DirectionTYPE direction)
+    {
+        Manager.StartCoroutine(LiftOnMove(Hero.GetPosition()));
+        return Play("touch " + direction);
+    }
+
+    static IEnumerator LiftOnMove(Vector2 from)
+    {
+        while (Hero.GetPosition() == from) yield return null;
+        Input.SetTouch(false, Vector2.zero);
+    }
+
+    // A direction in which the hero can take at least one step.
+    static Const.DirectionTYPE FreeDirection(Player hero) => Enumerable.Range(0, 8).Select(d => (Const.DirectionTYPE)d)
+        .First(d => Utility.IsReachable(Map, hero.GetPosition(), hero.GetPosition() + Utility.GetDirection(d))
+            && Map.GetOrnamentType(hero.GetPosition() + Utility.GetDirection(d)) == Const.OrnamentType.Empty);
+
+    [Fact]
+    public void TipsCountDownAndLoadTheDungeon()
+    {
+        string tips = ToTips();
+        Assert.StartsWith("== Tips ==", tips);
+        Assert.DoesNotContain("\\n", tips);
+        Assert.Contains(BannerView.OnScreen, banner => banner.ToString().Contains("300x250"));
+        string tip = tips.Split('\n')[1];
+        bool changed = false;
+        for (int i = 0; i < 30 && !changed; i++) changed = !Play("tap 次のTips").Contains(tip);
+        Assert.True(changed);
+        int counter = int.Parse(Host.Run("show").Split('\n').Reverse().First(line => line != ""));
+        Assert.True(int.Parse(Play("wait 1").Split('\n').Reverse().First(line => line != "")) < counter);
+        Assert.StartsWith("== Dungeon ==", Play("wait 10"));
+    }
+
+    [Fact]
+    public void EnteringBuildsTheFirstFloor()
+    {
+        SaveAndLoader.DeleteDungeonSaveData(0);
+        Host.Start();
+        Play("tap TAP TO START", "tap ダンジョン", "tap 試練の回廊");
+        var brought = new Item(102, false);
+        GlobalData.posessionItemList.Add(brought);
+        string screen = Play("tap 決定", "wait 10");
+
+        Player hero = Hero;
+        Assert.Contains(brought, hero.itemList);
+        Assert.True(DungeonGlobal.IsItemJudged(brought.master.id));
+        Assert.Contains(hero.itemList, item => item.master.id == 601);
+        Assert.True(Map.GetMapParts(hero.GetPosition()).InFloor());
+        Assert.Contains(Cells(), cell => Map.GetOrnamentType(cell) == Const.OrnamentType.DownStairs);
+        Assert.NotEmpty(Enemies);
+        Assert.Contains("15/15\n100/100\nLv.1\n", screen);
+        Assert.Contains("地下1階", screen);
+        Assert.StartsWith("== Dungeon == BGM bgm", screen);
+        Assert.Contains("@", screen.Substring(screen.IndexOf("地下1階")));
+    }
+
+    [Fact]
+    public void PadWalksTurnsAndSteps()
+    {
+        Player hero = EnterWithoutEnemies();
+        Const.DirectionTYPE direction = FreeDirection(hero);
+        Vector2 start = hero.GetPosition();
+        Tap(direction);
+        Assert.Equal(start + Utility.GetDirection(direction), hero.GetPosition());
+
+        Const.DirectionTYPE back = (Const.DirectionTYPE)(7 - (int)direction);
+        Play("touch ・", "release", "tap 閉じる", "touch ・", "touch " + back, "release");
+        Assert.Equal(start + Utility.GetDirection(direction), hero.GetPosition());
+        Assert.Equal(back, hero.GetDirectionType());
+
+        // Held, the button walks on until something stops the hero.
+        Play("touch " + direction, "release");
+        Vector2 moved = hero.GetPosition() - start;
+        Assert.Equal(Utility.GetDirection(direction) * Mathf.Max(Mathf.Abs(moved.x), Mathf.Abs(moved.y)), moved);
+    }
+
+    [Fact]
+    public void StairsAskAndGoDown()
+    {
+        Player hero = EnterWithoutEnemies();
+        Vector2 stairs = Cells().First(p => Map.GetOrnamentType(p) == Const.OrnamentType.DownStairs);
+        Const.DirectionTYPE into = Enumerable.Range(0, 8).Select(d => (Const.DirectionTYPE)d)
+            .First(d => Map.IsSpace(stairs - Utility.GetDirection(d)) && Utility.IsReachable(Map, stairs - Utility.GetDirection(d), stairs));
+        hero.SetPosition(stairs - Utility.GetDirection(into));
+        Assert.Contains("階段を降りますか？", Tap(into));
+        Assert.DoesNotContain("階段を降りますか？", Play("tap いいえ"));
+
+        hero.SetPosition(stairs);
+        Assert.Contains("はじまりの洞窟\n地下2階", Seen("tap 足元", "tap はい"));
+        Assert.Contains("地下2階", Host.Run("show"));
+        // 3階へは広告 (その場で閉じる) のあとで
+        Vector2 next = Cells().First(p => Map.GetOrnamentType(p) == Const.OrnamentType.DownStairs);
+        Assert.NotEqual(stairs, next);
+        hero.SetPosition(next);
+        Assert.Contains("地下3階", Play("tap 足元", "tap はい"));
+    }
+
+    [Fact]
+    public void RoomIsSeenWholeAndEnemiesOutOfSightHidden()
+    {
+        ToTips();
+        Host.Run("wait 10");
+        Player hero = Hero;
+        var room = (MapFloor)Map.GetMapParts(hero.GetPosition()).GetMapAggregate();
+        Assert.All(room.GetSightList(), parts => Assert.True(Map.disruptList[(int)parts.GetPosition().y, (int)parts.GetPosition().x]));
+        Assert.Contains(Cells(), cell => !Map.disruptList[(int)cell.y, (int)cell.x]);
+        Assert.All(Enemies, enemy => Assert.Equal(Map.InPlayerSignt(hero.GetPosition(), enemy.GetPosition()), enemy.GetImage().gameObject.activeSelf));
+    }
+
+    // Every text that was on screen while the commands ran.
+    static string Seen(params string[] commands)
+    {
+        var seen = new HashSet<string>();
+        var done = new List<bool>();
+        Manager.StartCoroutine(Record(seen, done));
+        foreach (string command in commands) Host.Run(command);
+        done.Add(true);
+        return string.Join("\n", seen);
+    }
+
+    static IEnumerator Record(HashSet<string> seen, List<bool> done)
+    {
+        while (done.Count == 0)
+        {
+            foreach (Text text in Object.FindObjectsOfType<Text>()) if (text.gameObject.activeInHierarchy) seen.Add(text.text);
+            yield return null;
+        }
+    }
+}
