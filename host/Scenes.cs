@@ -196,7 +196,11 @@ static class Scenes
         ItemNameWindow itemNameWindow = Ui.Popup(ui, "ItemNameWindow", true, false, window => itemName = Ui.Child(window, "ItemNameInput").AddComponent<InputField>())
             .gameObject.AddComponent<ItemNameWindow>();
         Ui.Set(itemNameWindow, ("popup", itemNameWindow.GetComponent<PopupWindow>()), ("inputFieldName", itemName));
-        DungeonMenuWindow menuWindow = Ui.Popup(ui, "DungeonMenuWindow", true).gameObject.AddComponent<DungeonMenuWindow>();
+        Button rename = null;
+        DungeonMenuWindow menuWindow = Ui.Popup(ui, "DungeonMenuWindow", true, true, window => rename = Ui.Button(window, "RenameButton", "名前変更"))
+            .gameObject.AddComponent<DungeonMenuWindow>();
+        // The scene file joins this button to DungeonMenuWindow.Rename (no script does).
+        rename.onClick.AddListener(menuWindow.Rename);
         PlayerNameWindow playerNameWindow = Ui.Popup(ui, "PlayerNameWindow", false, false, window =>
         {
             playerName = Ui.Child(window, "PlayerNameInput").AddComponent<InputField>();

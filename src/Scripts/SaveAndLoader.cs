@@ -47,6 +47,7 @@ public static class SaveAndLoader
         saveData.IsInitReturn = GlobalData.IsInitReturn;
         saveData.IsInitStep = GlobalData.IsInitStep;
         saveData.IsInitStaff = GlobalData.IsInitStaff;
+        saveData.IsInitPoison = GlobalData.IsInitPoison;
         saveData.IsInitHungry = GlobalData.IsInitHungry;
         saveData.IsInitMystery = GlobalData.IsInitMystery;
         saveData.IsInitDirectionChange = GlobalData.IsInitDirectionChange;
@@ -286,6 +287,7 @@ public static class SaveAndLoader
         item.SetReveal(saveDataItem.isRevealed);
         item.generatedTurnNum = saveDataItem.generatedTurnNum;
         item.statusEffectList = saveDataItem.statusEffectList;
+        item.statusEffectList.ForEach(v => v.sprite = v.sprite ?? Resources.LoadAll<Sprite>("Icon/icon_status"));
 
         if (saveDataItem.transformTargetId != 0)
         {

@@ -28,18 +28,17 @@ public class DungeonTests
     // The dungeon chosen at the entrance, up to the Tips screen.
     static string ToTips(string dungeon = "はじまりの洞窟")
     {
-        SaveAndLoader.DeleteDungeonSaveData(0);
-        Host.Start();
+        GameFixture.Restart();
         return Play("tap TAP TO START", "tap ダンジョン", "tap " + dungeon, "tap 決定");
     }
 
     // The first floor without its enemies.
     static Player EnterWithoutEnemies()
     {
-        ToTips();
-        Host.Run("wait 10");
+        GameFixture.EnterDungeon();
         foreach (Enemy enemy in Enemies) Object.Destroy(enemy.GetImage().gameObject);
         Enemies.Clear();
+        Get<List<Character>>(Manager, "activeCharacterList").Clear();
         return Hero;
     }
 
@@ -82,8 +81,7 @@ public class DungeonTests
     [Fact]
     public void EnteringBuildsTheFirstFloor()
     {
-        SaveAndLoader.DeleteDungeonSaveData(0);
-        Host.Start();
+        GameFixture.Restart();
         Play("tap TAP TO START", "tap ダンジョン", "tap 試練の回廊");
         var brought = new Item(102, false);
         GlobalData.posessionItemList.Add(brought);

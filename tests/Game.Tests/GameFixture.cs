@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The game's state is static (as in Unity): every test that runs it shares one process-wide start,
 // with its save files in a temporary folder.
@@ -13,6 +18,44 @@ public class GameFixture
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
         Host.Start();
+    }
+
+    // The Title, whatever earlier tests left: nothing carried, stored or owned, every tutorial seen, no dungeon save.
+    public static void Restart()
+    {
+        SaveAndLoader.DeleteDungeonSaveData(0);
+        GlobalData.posessionItemList.Clear();
+        GlobalData.depositedItemList.Clear();
+        GlobalData.money = 0;
+        GlobalData.playerReturnType = Const.PlayerReturnType.None;
+        GlobalData.IsInitDirectionChange = GlobalData.IsInitDash = GlobalData.IsInitStep = GlobalData.IsInitMystery = GlobalData.IsInitStaff
+            = GlobalData.IsInitHungry = GlobalData.IsInitTrap = GlobalData.IsInitReturn = GlobalData.IsInitPoison = false;
+        SaveAndLoader.SaveGlobalData();
+        Host.Start();
+    }
+
+    // The first floor of the dungeon, reached from a clean Title, with the hero moved to open ground: the room cell
+    // with nothing on the cells around it as far as possible (up to 3 cells) and the most room cells among them.
+    public static void EnterDungeon(string dungeon = "はじまりの洞窟")
+    {
+        Restart();
+        foreach (string command in new[] { "tap TAP TO START", "tap ダンジョン", "tap " + dungeon, "tap 決定", "wait 10" }) Host.Run(command);
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        DungeonManager manager = Object.FindObjectsOfType<DungeonManager>()[0];
+        var map = (DungeonMap)typeof(DungeonManager).GetField("dungeonMap", Private).GetValue(manager);
+        var cells = map.mapFloorList.SelectMany(floor => floor.mapPartsNoJunctionList).ToList();
+        List<MapParts> Around(MapParts cell, int r) => Enumerable.Range(-r, 2 * r + 1).SelectMany(dx => Enumerable.Range(-r, 2 * r + 1).Select(dy => cell.GetPosition() + new Vector2(dx, dy)))
+            .Where(at => at.x >= 0 && at.y >= 0 && at.x < map.mapSizeWidth && at.y < map.mapSizeHeight).Select(map.GetMapParts).ToList();
+        for (int r = 3; r >= 0; r--)
+        {
+            MapParts open = cells.Where(cell => Around(cell, r).All(parts => parts.ornament == null))
+                .OrderByDescending(cell => Around(cell, r).Count(parts => parts.GetMapAggregate() == cell.GetMapAggregate())).FirstOrDefault();
+            if (open == null) continue;
+            ((Player)typeof(DungeonManager).GetField("player", Private).GetValue(manager)).SetPosition(open.GetPosition());
+            typeof(DungeonManager).GetMethod("UpdatePlayerSight", Private).Invoke(manager, new object[] { open.GetPosition() });
+            typeof(DungeonManager).GetMethod("UpdateView", Private).Invoke(manager, null);
+            return;
+        }
     }
 }
 

@@ -16,8 +16,7 @@ public class HostTests
     [Fact]
     public void StartWithoutSaveGoesToTheVillage()
     {
-        SaveAndLoader.DeleteDungeonSaveData(0);
-        Host.Start();
+        GameFixture.Restart();
         Assert.StartsWith("== Title == BGM main_theme", Host.Run("show"));
         Assert.Contains("村の広場", Play("tap TAP TO START"));
     }
@@ -26,8 +25,7 @@ public class HostTests
     [Fact]
     public void DungeonSaveContinuesOrIsDeleted()
     {
-        SaveAndLoader.DeleteDungeonSaveData(0);
-        Host.Start();
+        GameFixture.Restart();
         string saved = Play("tap TAP TO START", "tap ダンジョン", "tap はじまりの洞窟", "tap 決定", "wait 10");
         Assert.True(SaveAndLoader.IsDungeonSaveDataExist(0));
 
@@ -51,8 +49,7 @@ public class HostTests
     [Fact]
     public void DeleteButtonDeletesTheGlobalSave()
     {
-        Host.Start();
-        SaveAndLoader.SaveGlobalData();
+        GameFixture.Restart();
         Assert.Contains("[Delete Complete.]", Play("tap Delete Data"));
         Assert.False(File.Exists(SaveAndLoader.saveFileGlobal));
     }

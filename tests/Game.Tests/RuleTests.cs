@@ -20,7 +20,7 @@ public class RuleTests
             enemy.AddHP(enemy.GetMaxHP());
             int hp = enemy.GetHP();
             ResultAttack result = player.Attack(enemy, true);
-            Assert.Equal(hp - result.damage, enemy.GetHP());
+            Assert.Equal(Mathf.Max(hp - result.damage, 0), enemy.GetHP());
             if (result.damage == 0) misses++;
             else { hits++; Assert.InRange(result.damage, 1, Mathf.Max(upper, 1)); }
         }

@@ -216,6 +216,7 @@ public partial class DungeonManager
             }));
             return;
         }
+        item.ConsumeAmount();
 
         imageStaffEffect.gameObject.SetActive(true);
         Vector2 direction;
@@ -229,6 +230,7 @@ public partial class DungeonManager
             StartCoroutine(CWaitForTurn(1.0f, delegate () {
                 imageStaffEffect.GetComponent<RectTransform>().Rotate(new Vector3(0.0f, 0.0f, -GetRotation(Utility.GetDirectionType(direction))));
                 imageStaffEffect.gameObject.SetActive(false);
+                if (attackedTarget == null) { turn.Finish(); return; }
                 UseStaff(item, actor, attackedTarget, delegate () { turn.Finish(); });
             }));
         }, delegate () {

@@ -40,6 +40,7 @@ public class Enemy : Character
         this.enemyStatus = (EnemyStatus)this.status;
         this.SetImage(id);
         this.SetPosition(saveDataEnemy.position);
+        this.enemyStatus.statusEffectList.ForEach(v => v.sprite = Resources.LoadAll<Sprite>("Icon/icon_status"));
 
         if (saveDataEnemy.strategyType.Equals(typeof(StrategyFloorSearch).ToString()))
         {

@@ -77,13 +77,15 @@ public class RebirthWindow : MonoBehaviour {
     //購入に失敗したらもう一度ボタンを表示するだけ
     public void FailedPurchase (Product i, PurchaseFailureReason p) {
         isClicking = false;
-        popup.Close ();
-        popup.Open ("購入に失敗しました", p.ToString ());
-        popup.Rebuild ();
-
         popup.AddCloseListener (() => {
-            Open (callback);
+            popup.Open ("購入に失敗しました", p.ToString ());
+            popup.Rebuild ();
+
+            popup.AddCloseListener (() => {
+                Open (callback);
+            });
         });
+        popup.Close ();
     }
 
     public void Close () {

@@ -60,6 +60,7 @@ public class Player : Character
 		this.characterType = Const.CharacterType.Player;
 		this.status = saveDataPlayer.playerStatus;
 		playerStatus = saveDataPlayer.playerStatus;
+		playerStatus.statusEffectList.ForEach(v => v.sprite = Resources.LoadAll<Sprite>("Icon/icon_status"));
 
 		equipList = new Dictionary<Const.ItemType, Item>();
 		itemList = new List<Item>();

@@ -93,6 +93,7 @@ public static class GlobalData {
         IsInitReturn = saveData.IsInitReturn;
         IsInitStep = saveData.IsInitStep;
         IsInitStaff = saveData.IsInitStaff;
+        IsInitPoison = saveData.IsInitPoison;
         IsInitHungry = saveData.IsInitHungry;
         IsInitMystery = saveData.IsInitMystery;
         IsInitDirectionChange = saveData.IsInitDirectionChange;

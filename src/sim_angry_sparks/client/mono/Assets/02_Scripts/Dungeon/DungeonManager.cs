@@ -189,6 +189,8 @@ public partial class DungeonManager : MonoBehaviour {
 			}
 		} else if(effectData.effect_type == Const.ItemEffectType.Warp) {
 			StartCoroutine(CWarp(target, () => {
+				target.SetPosition(dungeonMap.GetRandomSafePositionInFloor(player, enemies));
+				UpdateView();
 				callback.Invoke();
 			}));
 		} else if(effectData.effect_type == Const.ItemEffectType.Heal) {
@@ -519,6 +521,12 @@ public partial class DungeonManager : MonoBehaviour {
 			callback.Invoke();
 		} else if(effectData.effect_type == Const.ItemEffectType.Explosion) {
 			explosionEffect.Play(GetViewPosition(actor.GetPosition()), () => {
+				// 自分と周りのキャラクターに爆発のダメージ（爆発よけの盾なら受けない）
+				List<Character> targets = enemies.FindAll(v => v == actor || actor.IsAttackable(v.GetPosition())).ConvertAll(v => (Character)v);
+				if(actor.IsAttackable(player.GetPosition()) && !player.IsExplosionResistance()) {
+					targets.Add(player);
+				}
+				targets.ForEach(v => InterruptCurrentTurn(new Turn(AttackByExplosion2, actor, v, effectData.effect_amount, true), turnQueue));
 				callback.Invoke();
 			});
 		} else if(effectData.effect_type == Const.ItemEffectType.Death) {
@@ -551,7 +559,7 @@ public partial class DungeonManager : MonoBehaviour {
 			SetDamage(CCharacterAttack, actor, target, () => {
 				effectData.effect_type = Const.ItemEffectType.Heal;
 				effectData.effect_amount = result.damage;
-				UseStaff(effectData, useItem, target, target, () => {
+				UseStaff(effectData, useItem, actor, actor, () => {
 					callback.Invoke();
 				});
 			}, result);

@@ -1,0 +1,270 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Life in the dungeon: traps, hunger, tutorials, saving and resuming, death, the return scroll and the menu,
+// played through the host's scenes.
+[Collection("Engine")]
+public class LifeTests
+{
+    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+    static DungeonManager Manager => Object.FindObjectsOfType<DungeonManager>()[0];
+    static T Get<T>(string name) => (T)typeof(DungeonManager).GetField(name, Private).GetValue(Manager);
+    static Player Hero => Get<Player>("player");
+    static DungeonMap Map => Get<DungeonMap>("dungeonMap");
+
+    static string Play(params string[] commands)
+    {
+        foreach (string command in commands) Host.Run(command);
+        return Host.Run("show");
+    }
+
+    // The first floor of はじまりの洞窟 without its enemies.
+    static Player Enter(string dungeon = "はじまりの洞窟")
+    {
+        GameFixture.EnterDungeon(dungeon);
+        foreach (Enemy enemy in Get<List<Enemy>>("enemies")) Object.Destroy(enemy.GetImage().gameObject);
+        Get<List<Enemy>>("enemies").Clear();
+        Get<List<Character>>("activeCharacterList").Clear();
+        return Hero;
+    }
+
+    // A direction in which the hero can take one step onto empty ground.
+    static Const.DirectionTYPE FreeDirection() => Enumerable.Range(0, 8).Select(d => (Const.DirectionTYPE)d)
+        .First(d => Utility.IsReachable(Map, Hero.GetPosition(), Hero.GetPosition() + Utility.GetDirection(d))
+            && Map.GetOrnamentType(Hero.GetPosition() + Utility.GetDirection(d)) == Const.OrnamentType.Empty
+            && !Get<List<Enemy>>("enemies").Exists(enemy => enemy.GetPosition() == Hero.GetPosition() + Utility.GetDirection(d)));
+
+    // A short touch on a pad button: the finger is lifted once the hero has moved.
+    static string Step(Const.DirectionTYPE direction)
+    {
+        Manager.StartCoroutine(LiftOnMove(Hero.GetPosition()));
+        return Play("touch " + direction, "wait 2");
+    }
+
+    static IEnumerator LiftOnMove(Vector2 from)
+    {
+        while (Hero.GetPosition() == from) yield return null;
+        Input.SetTouch(false, Vector2.zero);
+    }
+
+    // A hidden trap of this kind one step away; returns the direction to it.
+    static Const.DirectionTYPE PlaceTrap(int id)
+    {
+        Const.DirectionTYPE direction = FreeDirection();
+        var trap = new Trap(id);
+        DungeonTrapGenerator.Generate(Map, Map.GetMapParts(Hero.GetPosition() + Utility.GetDirection(direction)), trap);
+        Generator.GenerateOrnament(trap);
+        typeof(DungeonManager).GetMethod("UpdateView", Private).Invoke(Manager, null);
+        return direction;
+    }
+
+    // Steps onto the trap (and back off) until it goes off.
+    static string StepOnTrap(Const.DirectionTYPE direction)
+    {
+        Const.DirectionTYPE back = (Const.DirectionTYPE)(7 - (int)direction);
+        for (int i = 0; i < 20; i++)
+        {
+            string screen = Step(direction);
+            if (!screen.Contains("罠は発動しなかった。")) return screen;
+            Play("wait 2");
+            Step(back);
+        }
+        return "";
+    }
+
+    // The status bar and the mini map, without the messages.
+    static string Board(string screen) => string.Join("\n", screen.Split('\n').Where(line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^([.@>!?E^ ]+|[0-9/]+|Lv\.[0-9]+|地下[0-9]+階)$")));
+
+    // Chooses the item in the bag and one of its actions.
+    static string Use(Item item, string action, params string[] more) =>
+        Play(new[] { "tap 道具", "tap " + item.GetDescriptionName(), "tap " + action }.Concat(more).Append("wait 3").ToArray());
+
+    // 罠: 見えないまま踏むと発動するか不発、効果 (毒矢のダメージ) のあと耐久が尽きて壊れる
+    [Fact]
+    public void TrapsAreHiddenGoOffOrFailAndBreak()
+    {
+        Enter();
+        GlobalData.IsInitTrap = false;
+        Const.DirectionTYPE direction = PlaceTrap(2);
+        Const.DirectionTYPE back = (Const.DirectionTYPE)(7 - (int)direction);
+        var trap = (Trap)Map.GetMapParts(Hero.GetPosition() + Utility.GetDirection(direction)).ornament;
+        Assert.DoesNotContain("^", Host.Run("show"));
+        trap.SetDurableValue(100);
+        var seen = new HashSet<string>();
+        for (int i = 0; i < 30 && seen.Count < 2; i++)
+        {
+            Hero.AddHP(99);
+            string screen = Step(direction);
+            Assert.Contains("毒矢の罠を踏んだ。", screen);
+            seen.Add(screen.Contains("罠は発動しなかった。") ? "failed" : screen.Contains("のダメージを受けた！") ? "hit" : "?");
+            Step(back);
+        }
+        Assert.Equal(new HashSet<string> { "failed", "hit" }, seen);
+        Assert.Contains("^", Host.Run("show"));
+        trap.SetDurableValue(1);
+        string broken = "";
+        for (int i = 0; i < 30 && !broken.Contains("罠は壊れた。"); i++)
+        {
+            Hero.AddHP(99);
+            broken = Step(direction);
+            if (!broken.Contains("罠は壊れた。")) Step(back);
+        }
+        Assert.Contains("罠は壊れた。", broken);
+        Assert.Equal(Const.OrnamentType.Empty, Map.GetOrnamentType(Hero.GetPosition()));
+    }
+
+    // 満腹度: 歩くと減り、警告は一度ずつ、0 で HP が減る; パンで回復、満腹なら最大値が上がる
+    [Fact]
+    public void HungerFallsWarnsOnceStarvesAndBreadRestores()
+    {
+        Enter();
+        GlobalData.IsInitHungry = false;
+        Const.DirectionTYPE direction = FreeDirection(), back = (Const.DirectionTYPE)(7 - (int)direction);
+        Hero.SubHungry(Hero.GetHungry() - 3010);
+        Assert.Contains("お腹が空いてきた…", Step(direction));
+        Assert.Equal(3000, Hero.GetHungry());
+        Assert.DoesNotContain("お腹が空いてきた…", Step(back));
+        Hero.SubHungry(Hero.GetHungry() - 1010);
+        Assert.Contains("ものすごくお腹が空いてきた…", Step(direction));
+        Hero.SubHungry(Hero.GetHungry());
+        Assert.Contains("お腹が空きすぎて死にそう…！", Step(back));
+        Assert.Contains("早く何か食べないと…！", Step(direction));
+        Assert.Contains("死んでしまう…！", Step(back));
+        int hp = Hero.GetHP();
+        Step(direction);
+        Assert.Equal(hp - 1, Hero.GetHP());
+        Item bread = Hero.itemList.First(item => item.master.id == 601);
+        Assert.Contains("ばかでかパンを食べた。\n満腹度が100回復した。", Use(bread, "食べる"));
+        Hero.AddHungry(100);
+        var more = new Item(601, true);
+        Hero.AddItem(more);
+        Use(more, "食べる");
+        Assert.Equal(11000, Hero.GetMaxHungry());
+    }
+
+    // チュートリアル: DASH と STEP の説明は最初の一度だけ、見たことはセーブされる
+    [Fact]
+    public void TutorialsOpenOnceAndAreSaved()
+    {
+        Enter();
+        GlobalData.IsInitDash = GlobalData.IsInitStep = true;
+        Assert.Contains("DASHボタンをいちどタップするとDASHモードになります。", Play("tap DASH", "wait 1"));
+        Assert.DoesNotContain("DASHモード", Play("tap 閉じる", "tap DASH", "wait 1"));
+        Assert.Contains("STEPボタンを長押しすると", Play("touch STEP", "release", "wait 1"));
+        Play("tap 閉じる");
+        int steps = Hero.GetPlayerStatus().step_num;
+        Assert.DoesNotContain("STEPボタンを長押しすると", Play("touch STEP", "wait 1", "release", "wait 1"));
+        Assert.True(Hero.GetPlayerStatus().step_num > steps);
+        string saved = System.Text.Encoding.UTF8.GetString(System.IO.File.ReadAllBytes(SaveAndLoader.saveFileGlobal));
+        Assert.Contains("\"IsInitDash\":false", saved);
+        Assert.Contains("\"IsInitStep\":false", saved);
+    }
+
+    // セーブと再開: ターンの終わりにセーブされ、タイトルから続けると同じ階・勇者・持ち物・敵・罠が戻る
+    [Fact]
+    public void SavedTurnResumesFromTheTitle()
+    {
+        GameFixture.EnterDungeon();
+        PlaceTrap(3);
+        DungeonGlobal.nicknamelist[109] = "にがい草";
+        Hero.SetStatusEffect(Const.ItemEffectType.Slow);
+        Get<List<Enemy>>("enemies").ForEach(enemy => enemy.SetStatusEffect(Const.ItemEffectType.Sleep)); // 誰も勇者を襲わない
+        string before = Step(FreeDirection());
+        var hero = (Hero.GetPosition(), Hero.GetHP(), Hero.GetHungry(), DungeonGlobal.elapsedTurn, string.Join(",", Hero.itemList.Select(item => item.master.id)));
+        string enemies = string.Join(",", Get<List<Enemy>>("enemies").Select(enemy => enemy.GetPosition()));
+        int traps = Map.GetMapPartsIncludeOrnament().Count(parts => parts.IsTrap());
+
+        Host.Start();
+        Assert.Contains("つづきから開始しますか？", Play("tap TAP TO START"));
+        Assert.Equal(Board(before), Board(Play("tap はい", "wait 10")));
+        Assert.Equal(hero, (Hero.GetPosition(), Hero.GetHP(), Hero.GetHungry(), DungeonGlobal.elapsedTurn, string.Join(",", Hero.itemList.Select(item => item.master.id))));
+        Assert.Equal("にがい草", DungeonGlobal.nicknamelist[109]);
+        Assert.Equal(enemies, string.Join(",", Get<List<Enemy>>("enemies").Select(enemy => enemy.GetPosition())));
+        Assert.Equal(traps, Map.GetMapPartsIncludeOrnament().Count(parts => parts.IsTrap()));
+        Assert.True(Hero.hasStatusEffect(Const.ItemEffectType.Slow));
+        Vector2 at = Hero.GetPosition();
+        Step(FreeDirection());
+        Assert.NotEqual(at, Hero.GetPosition());
+    }
+
+    // 帰還の巻物: 持ち物 (鑑定済み) とマニーを持って村へ
+    [Fact]
+    public void ReturnScrollGoesHomeWithTheBag()
+    {
+        Enter();
+        GlobalData.IsInitReturn = false;
+        var scroll = new Item(207, true);
+        Hero.AddItem(scroll);
+        Hero.GetPlayerStatus().money = 150;
+        int money = GlobalData.money, count = Hero.itemList.Count;
+        Assert.Contains("村へ帰還します。", Play("tap 道具", "tap " + scroll.GetDescriptionName(), "tap 読む"));
+        string town = Play("wait 3");
+        Assert.Contains("おかえりなさい！", town);
+        Assert.Equal(money + 150, GlobalData.money);
+        Assert.Equal(count - 1, GlobalData.posessionItemList.Count);
+        Assert.False(SaveAndLoader.IsDungeonSaveDataExist(0));
+    }
+
+    // 死亡: 復活・帰還はストアが未払いで失敗、諦めるは確認のあと村へ (持ち物なし); 支払われれば復活して続く
+    [Fact]
+    public void DeathOffersRebirthThatFailsUnpaidAndGivingUpReturnsEmptyHanded()
+    {
+        Enter();
+        Hero.SubHP(Hero.GetHP() - 1);
+        GlobalData.IsInitTrap = false;
+        Assert.Contains("勇者は死んでしまった！", StepOnTrap(PlaceTrap(2)));
+        Assert.Contains("死んでしまいました", Play("wait 3"));
+        Assert.Contains("購入に失敗しました\nPaymentDeclined", Play("tap 復活 ¥120"));
+        Assert.Contains("死んでしまいました", Play("tap PopupBG"));
+        UnityEngine.Purchasing.UnityPurchasing.TestAnswerPaid = true;
+        try
+        {
+            Assert.Contains("HP、満腹度、ちからが全回復した！", Play("tap 復活 ¥120"));
+        }
+        finally
+        {
+            UnityEngine.Purchasing.UnityPurchasing.TestAnswerPaid = false;
+        }
+        Assert.Equal(Hero.GetMaxHP(), Hero.GetHP());
+
+        Hero.SubHP(Hero.GetHP() - 1);
+        GlobalData.posessionItemList.Add(new Item(101, true));
+        Assert.Contains("勇者は死んでしまった！", StepOnTrap(PlaceTrap(2)));
+        Assert.Contains("諦めると現在持っているアイテムとマニーはすべて無くなります。", Play("wait 3", "tap 諦める"));
+        Assert.Contains("死んでしまいました", Play("tap いいえ"));
+        Assert.Contains("死んでしまうとは情けないですね。", Play("tap 諦める", "tap はい", "wait 3"));
+        Assert.Empty(GlobalData.posessionItemList);
+    }
+
+    // メニュー: 状態の表示、音量の保存、プライバシーポリシー、名前、リタイア (持ち物なしで村へ)
+    [Fact]
+    public void MenuShowsStatusSavesVolumeRenamesAndRetires()
+    {
+        Enter();
+        Assert.Contains("メニュー\nダンジョン　はじまりの洞窟\nちから　　　", Play("tap メニュー"));
+        Assert.Contains("<BGMSlider: ", Play("tap 音量設定"));
+        Play("slide BGMSlider 0.25", "tap 閉じる");
+        Assert.Equal(0.25f, SaveAndLoader.LoadGlobalData().bgmVolume);
+        Manager.StartCoroutine(Call(() => Object.FindObjectsOfType<DungeonMenuWindow>()[0].Rename()));
+        Assert.Contains("あなたの名前を入力", Play("wait 1"));
+        Assert.Contains("あなたの名前を入力", Play("type PlayerNameInput", "tap 決定"));
+        Assert.DoesNotContain("あなたの名前を入力", Play("type PlayerNameInput ああああ", "tap 決定"));
+        Assert.Equal("ああああ", SaveAndLoader.LoadGlobalData().playerName);
+        GlobalData.posessionItemList.Add(new Item(101, true));
+        Assert.StartsWith("== Town ==", Play("tap メニュー", "tap リタイア"));
+        Assert.Empty(GlobalData.posessionItemList);
+        Assert.False(SaveAndLoader.IsDungeonSaveDataExist(0));
+    }
+
+    static IEnumerator Call(System.Action action)
+    {
+        action();
+        yield break;
+    }
+}
