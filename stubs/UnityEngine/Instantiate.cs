@@ -70,7 +70,7 @@ namespace UnityEngine
         // A UnityEvent is not copied: the copy keeps its own fresh one.
         private static bool IsSerialized(FieldInfo field) =>
             (field.IsPublic || field.IsDefined(typeof(SerializeField), false))
-            && !field.IsInitOnly && !field.IsNotSerialized
+            && !field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false)
             && !typeof(UnityEventBase).IsAssignableFrom(field.FieldType)
             && IsSerializable(field.FieldType);
 
@@ -79,7 +79,7 @@ namespace UnityEngine
             if (type.IsValueType || type == typeof(string) || typeof(Object).IsAssignableFrom(type)) return true;
             if (type.IsArray) return type.GetArrayRank() == 1 && IsSerializable(type.GetElementType());
             if (type.IsGenericType) return type.GetGenericTypeDefinition() == typeof(List<>) && IsSerializable(type.GetGenericArguments()[0]);
-            return type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type);
+            return type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type);
         }
 
         // References into the copied tree point at the copy; lists and arrays are new collections.

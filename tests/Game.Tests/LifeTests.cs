@@ -251,8 +251,7 @@ public class LifeTests
         Assert.Contains("<BGMSlider: ", Play("tap 音量設定"));
         Play("slide BGMSlider 0.25", "tap 閉じる");
         Assert.Equal(0.25f, SaveAndLoader.LoadGlobalData().bgmVolume);
-        Manager.StartCoroutine(Call(() => Object.FindObjectsOfType<DungeonMenuWindow>()[0].Rename()));
-        Assert.Contains("あなたの名前を入力", Play("wait 1"));
+        Assert.Contains("あなたの名前を入力", Play("tap 名前変更"));
         Assert.Contains("あなたの名前を入力", Play("type PlayerNameInput", "tap 決定"));
         Assert.DoesNotContain("あなたの名前を入力", Play("type PlayerNameInput ああああ", "tap 決定"));
         Assert.Equal("ああああ", SaveAndLoader.LoadGlobalData().playerName);
@@ -260,11 +259,5 @@ public class LifeTests
         Assert.StartsWith("== Town ==", Play("tap メニュー", "tap リタイア"));
         Assert.Empty(GlobalData.posessionItemList);
         Assert.False(SaveAndLoader.IsDungeonSaveDataExist(0));
-    }
-
-    static IEnumerator Call(System.Action action)
-    {
-        action();
-        yield break;
     }
 }
