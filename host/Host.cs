@@ -18,6 +18,7 @@ public static class Host
     // at most 60 s of game time are run.
     const int QuietFrames = 24;
     const int MaxFrames = 60 * 30;
+    const int TouchFrames = 3;
 
     static bool registered;
     static Vector2 finger;
@@ -63,7 +64,10 @@ public static class Host
                 Vector3 scale = rect.root.localScale;
                 finger = (Vector2)rect.position + new Vector2(rect.sizeDelta.x * scale.x, rect.sizeDelta.y * scale.y) / 2f;
                 Input.SetTouch(true, finger);
-                break;
+                // The finger stays down: only a moment passes, so that `release` makes a short touch (one step)
+                // and `wait` before it a long one.
+                for (int i = 0; i < TouchFrames; i++) Engine.RunFrame(FrameTime);
+                return "";
             case "release":
                 Input.SetTouch(false, finger);
                 break;

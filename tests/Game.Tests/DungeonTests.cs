@@ -44,18 +44,8 @@ public class DungeonTests
 
     static IEnumerable<Vector2> Cells() => Enumerable.Range(0, Map.mapSizeWidth).SelectMany(x => Enumerable.Range(0, Map.mapSizeHeight).Select(y => new Vector2(x, y)));
 
-    // A short touch on a pad button: the finger is lifted once the hero has moved.
-    static string Tap(Const.DirectionTYPE direction)
-    {
-        Manager.StartCoroutine(LiftOnMove(Hero.GetPosition()));
-        return Play("touch " + direction);
-    }
-
-    static IEnumerator LiftOnMove(Vector2 from)
-    {
-        while (Hero.GetPosition() == from) yield return null;
-        Input.SetTouch(false, Vector2.zero);
-    }
+    // A short touch on a pad button.
+    static string Tap(Const.DirectionTYPE direction) => Play("touch " + direction, "release");
 
     // A direction in which the hero can take at least one step.
     static Const.DirectionTYPE FreeDirection(Player hero) => Enumerable.Range(0, 8).Select(d => (Const.DirectionTYPE)d)
@@ -115,7 +105,7 @@ public class DungeonTests
         Assert.Equal(back, hero.GetDirectionType());
 
         // Held, the button walks on until something stops the hero.
-        Play("touch " + direction, "release");
+        Play("touch " + direction, "wait 2", "release");
         Vector2 moved = hero.GetPosition() - start;
         Assert.Equal(Utility.GetDirection(direction) * Mathf.Max(Mathf.Abs(moved.x), Mathf.Abs(moved.y)), moved);
     }
