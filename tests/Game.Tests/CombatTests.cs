@@ -6,19 +6,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameAccess;
 
 // Dungeon combat and enemies, played through the host's Dungeon scene; a case is set up by placing an
 // enemy beside the hero with the game's own objects.
 [Collection("Engine")]
 public class CombatTests
 {
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-    static DungeonManager Manager => Object.FindObjectsOfType<DungeonManager>()[0];
-    static T Get<T>(object owner, string name) => (T)owner.GetType().GetField(name, Private | BindingFlags.Public).GetValue(owner);
-    static object Call(string name, params object[] args) => typeof(DungeonManager).GetMethod(name, Private).Invoke(Manager, args);
-    static Player Hero => Get<Player>(Manager, "player");
-    static List<Enemy> Enemies => Get<List<Enemy>>(Manager, "enemies");
-    static DungeonMap Map => Get<DungeonMap>(Manager, "dungeonMap");
 
     // Every message the window showed while the commands ran.
     static string Play(params string[] commands) => Watch(() => { foreach (string command in commands) Host.Run(command); });

@@ -7,23 +7,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameAccess;
 
 // The Tips screen, entering the dungeon, moving and the stairs, played through the host's scenes.
 [Collection("Engine")]
 public class DungeonTests
 {
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-    static DungeonManager Manager => Object.FindObjectsOfType<DungeonManager>()[0];
-    static T Get<T>(object owner, string name) => (T)owner.GetType().GetField(name, Private | BindingFlags.Public).GetValue(owner);
-    static Player Hero => Get<Player>(Manager, "player");
-    static List<Enemy> Enemies => Get<List<Enemy>>(Manager, "enemies");
-    static DungeonMap Map => Get<DungeonMap>(Manager, "dungeonMap");
-
-    static string Play(params string[] commands)
-    {
-        foreach (string command in commands) Host.Run(command);
-        return Host.Run("show");
-    }
 
     // The dungeon chosen at the entrance, up to the Tips screen.
     static string ToTips(string dungeon = "はじまりの洞窟")

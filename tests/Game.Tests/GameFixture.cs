@@ -6,6 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameAccess;
 
 // The game's state is static (as in Unity): every test that runs it shares one process-wide start,
 // with its save files in a temporary folder.
@@ -39,10 +40,8 @@ public class GameFixture
     public static void EnterDungeon(string dungeon = "はじまりの洞窟")
     {
         Restart();
-        foreach (string command in new[] { "tap TAP TO START", "tap ダンジョン", "tap " + dungeon, "tap 決定", "wait 10" }) Host.Run(command);
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        DungeonManager manager = Object.FindObjectsOfType<DungeonManager>()[0];
-        var map = (DungeonMap)typeof(DungeonManager).GetField("dungeonMap", Private).GetValue(manager);
+        Play("tap TAP TO START", "tap ダンジョン", "tap " + dungeon, "tap 決定", "wait 10");
+        DungeonMap map = Map;
         var cells = map.mapFloorList.SelectMany(floor => floor.mapPartsNoJunctionList).ToList();
         List<MapParts> Around(MapParts cell, int r) => Enumerable.Range(-r, 2 * r + 1).SelectMany(dx => Enumerable.Range(-r, 2 * r + 1).Select(dy => cell.GetPosition() + new Vector2(dx, dy)))
             .Where(at => at.x >= 0 && at.y >= 0 && at.x < map.mapSizeWidth && at.y < map.mapSizeHeight).Select(map.GetMapParts).ToList();
@@ -51,12 +50,32 @@ public class GameFixture
             MapParts open = cells.Where(cell => Around(cell, r).All(parts => parts.ornament == null))
                 .OrderByDescending(cell => Around(cell, r).Count(parts => parts.GetMapAggregate() == cell.GetMapAggregate())).FirstOrDefault();
             if (open == null) continue;
-            ((Player)typeof(DungeonManager).GetField("player", Private).GetValue(manager)).SetPosition(open.GetPosition());
-            typeof(DungeonManager).GetMethod("UpdatePlayerSight", Private).Invoke(manager, new object[] { open.GetPosition() });
-            typeof(DungeonManager).GetMethod("UpdateView", Private).Invoke(manager, null);
+            Hero.SetPosition(open.GetPosition());
+            Call("UpdatePlayerSight", open.GetPosition());
+            Call("UpdateView");
             return;
         }
     }
+}
+
+// The host's commands and the running dungeon's private parts, reached by reflection as the tests set up their cases.
+public static class GameAccess
+{
+    public const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    public static string Play(params string[] commands)
+    {
+        foreach (string command in commands) Host.Run(command);
+        return Host.Run("show");
+    }
+
+    public static DungeonManager Manager => Object.FindObjectsOfType<DungeonManager>()[0];
+    public static T Get<T>(object owner, string name) => (T)owner.GetType().GetField(name, Private | BindingFlags.Public).GetValue(owner);
+    public static T Get<T>(string name) => Get<T>(Manager, name);
+    public static object Call(string name, params object[] args) => typeof(DungeonManager).GetMethod(name, Private).Invoke(Manager, args);
+    public static Player Hero => Get<Player>("player");
+    public static List<Enemy> Enemies => Get<List<Enemy>>("enemies");
+    public static DungeonMap Map => Get<DungeonMap>("dungeonMap");
 }
 
 [CollectionDefinition("Engine")]

@@ -1,17 +1,12 @@
 using System.IO;
 using Xunit;
+using static GameAccess;
 
 // The jobs played from the start through the host's scenes, as `dotnet run --project host` plays them
 // (GameFixture points the saves at a temporary folder).
 [Collection("Engine")]
 public class HostTests
 {
-    static string Play(params string[] commands)
-    {
-        foreach (string command in commands) Host.Run(command);
-        return Host.Run("show");
-    }
-
     // セーブがなければタイトルからフェードして村の広場へ
     [Fact]
     public void StartWithoutSaveGoesToTheVillage()

@@ -3,24 +3,13 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameAccess;
 
 // Dungeon items, played through the host's Dungeon scene: the items are put into the bag with the game's own
 // Player.AddItem, the floor's enemies are taken away unless a case places one in front of the hero.
 [Collection("Engine")]
 public class ItemTests
 {
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-    static DungeonManager Manager => Object.FindObjectsOfType<DungeonManager>()[0];
-    static T Get<T>(string name) => (T)typeof(DungeonManager).GetField(name, Private).GetValue(Manager);
-    static object Call(string name, params object[] args) => typeof(DungeonManager).GetMethod(name, Private).Invoke(Manager, args);
-    static Player Hero => Get<Player>("player");
-    static DungeonMap Map => Get<DungeonMap>("dungeonMap");
-
-    static string Play(params string[] commands)
-    {
-        foreach (string command in commands) Host.Run(command);
-        return Host.Run("show");
-    }
 
     // The first floor of the dungeon without its enemies, with these items in the bag.
     static List<Item> Enter(string dungeon, params int[] ids)

@@ -6,23 +6,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameAccess;
 
 // Life in the dungeon: traps, hunger, tutorials, saving and resuming, death, the return scroll and the menu,
 // played through the host's scenes.
 [Collection("Engine")]
 public class LifeTests
 {
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-    static DungeonManager Manager => Object.FindObjectsOfType<DungeonManager>()[0];
-    static T Get<T>(string name) => (T)typeof(DungeonManager).GetField(name, Private).GetValue(Manager);
-    static Player Hero => Get<Player>("player");
-    static DungeonMap Map => Get<DungeonMap>("dungeonMap");
-
-    static string Play(params string[] commands)
-    {
-        foreach (string command in commands) Host.Run(command);
-        return Host.Run("show");
-    }
 
     // The first floor of はじまりの洞窟 without its enemies.
     static Player Enter(string dungeon = "はじまりの洞窟")
@@ -60,7 +50,7 @@ public class LifeTests
         var trap = new Trap(id);
         DungeonTrapGenerator.Generate(Map, Map.GetMapParts(Hero.GetPosition() + Utility.GetDirection(direction)), trap);
         Generator.GenerateOrnament(trap);
-        typeof(DungeonManager).GetMethod("UpdateView", Private).Invoke(Manager, null);
+        Call("UpdateView");
         return direction;
     }
 

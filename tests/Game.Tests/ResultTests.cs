@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static GameAccess;
 
 // Clearing the dungeon through the host: the goal on the deepest floor, the Result screen, the global save.
 [Collection("Engine")]
@@ -15,25 +16,17 @@ public class ResultTests
 {
     static readonly string[] Rows = { "はじまりの洞窟クリア", "レベル", "ちから", "所持アイテムの総額", "アイテムの持ち込み数", "倒した敵の数", "経過ターン", "経過時間" };
 
-    static string Play(params string[] commands)
-    {
-        foreach (string command in commands) Host.Run(command);
-        return Host.Run("show");
-    }
-
-    static object Field(object target, string name) => target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
     // はじまりの洞窟の最下層へ降り、勇者をゴールの隣にゴールへ向けて置く
     static Player NextToTheGoal()
     {
         GameFixture.Restart();
         Play("tap TAP TO START", "tap ダンジョン", "tap はじまりの洞窟", "tap 決定", "wait 10");
-        var manager = Object.FindObjectsOfType<DungeonManager>().First();
-        var player = (Player)Field(manager, "player");
+        Player player = Hero;
         player.GetPlayerStatus().floor_num = DungeonGlobal.GetDungeonTypeData(DungeonGlobal.difficultyType).deepest_num - 1;
-        typeof(DungeonManager).GetMethod("GoToNextFloor", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, null);
+        Call("GoToNextFloor");
         Play("wait 10");
-        var map = (DungeonMap)Field(manager, "dungeonMap");
+        DungeonMap map = Map;
         Vector2 goal = Enumerable.Range(0, map.mapSizeWidth * map.mapSizeHeight)
             .Select(i => new Vector2(i % map.mapSizeWidth, i / map.mapSizeWidth)).First(map.IsGoal);
         Const.DirectionTYPE direction = Enum.GetValues<Const.DirectionTYPE>()
@@ -74,7 +67,7 @@ public class ResultTests
         GlobalData.scoreList[0] = 0;
         Play("tap 攻撃", "tap はい");
         var shown = new List<int>();
-        Animator title = ((UnityEngine.UI.Image)Field(Object.FindObjectsOfType<ResultManager>().First(), "titleImage")).GetComponent<Animator>();
+        Animator title = Get<UnityEngine.UI.Image>(Object.FindObjectsOfType<ResultManager>().First(), "titleImage").GetComponent<Animator>();
         for (int frame = 0; frame < 30 * 15 && !Host.Show().Contains("[OK]"); frame++)
         {
             Engine.RunFrame(Host.FrameTime);

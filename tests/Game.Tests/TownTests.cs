@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using GoogleMobileAds.Api;
 using Xunit;
+using static GameAccess;
 
 // The village played through the host from the title: square, shop, storage, dungeon entrance and reward ad.
 [Collection("Engine")]
@@ -14,12 +15,6 @@ public class TownTests : IDisposable
         GlobalData.depositedItemList.Clear();
         GlobalData.money = 0;
         SaveAndLoader.SaveGlobalData();
-    }
-
-    static string Play(params string[] commands)
-    {
-        foreach (string command in commands) Host.Run(command);
-        return Host.Run("show");
     }
 
     // The village entered from the title with that many herbs in the bag and in storage and that much money.
