@@ -7,9 +7,8 @@ namespace GoogleMobileAds.Api
 {
     public static class MobileAds
     {
-        public static string AppId { get; private set; }
-
-        public static void Initialize(string appId) => AppId = appId;
+        // Nothing to set up: the stand-in's ads need no account.
+        public static void Initialize(string appId) { }
     }
 
     public class AdRequest

@@ -16,7 +16,7 @@ namespace UnityEngine
 
     public class Texture2D : Object
     {
-        // Allocated when first written or read: textures loaded for sprites are never decoded.
+        // Null until SetPixels: a new texture reads as transparent.
         private Color[] pixels;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -31,9 +31,6 @@ namespace UnityEngine
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 
-        // Counts the Apply calls (a renderer redraws when it changes).
-        public uint updateCount { get; private set; }
-
         // Row by row from the bottom-left, index y * width + x.
         public void SetPixels(Color[] colors)
         {
@@ -42,19 +39,17 @@ namespace UnityEngine
 
         public Color[] GetPixels() => pixels == null ? new Color[width * height] : (Color[])pixels.Clone();
 
-        public void Apply() => updateCount++;
+        // Sends the pixels to the graphics card in Unity; here they are read where they are.
+        public void Apply() { }
     }
 
     public class Sprite : Object
     {
-        internal Sprite(string name, Texture2D texture, Rect rect)
+        internal Sprite(string name, Rect rect)
         {
             this.name = name;
-            this.texture = texture;
             this.rect = rect;
         }
-
-        public Texture2D texture { get; }
 
         // The sprite's cell in its texture, in pixels.
         public Rect rect { get; }

@@ -76,7 +76,6 @@ namespace UnityEngine
             frameCount++;
             now += deltaTime;
             Time.deltaTime = deltaTime;
-            Time.time = (float)now;
             Input.BeginFrame();
             SceneManager.LoadPending();
             AwakeAll();

@@ -31,7 +31,7 @@ namespace UnityEngine
             else if (typeof(T) == typeof(Sprite) && File.Exists(file + ".png"))
             {
                 (int width, int height) = PngSize(file + ".png");
-                asset = new Sprite(null, new Texture2D(width, height, TextureFormat.ARGB32, false), new Rect(0, 0, width, height));
+                asset = new Sprite(null, new Rect(0, 0, width, height));
             }
             else if (typeof(T) == typeof(AudioClip) && (File.Exists(file + ".wav") || File.Exists(file + ".ogg")))
             {
@@ -51,10 +51,9 @@ namespace UnityEngine
                 string file = Path.Combine(Root, path) + ".png";
                 if (!File.Exists(file)) return new T[0];
                 (int width, int height) = PngSize(file);
-                var texture = new Texture2D(width, height, TextureFormat.ARGB32, false);
                 string name = Path.GetFileName(path);
                 sheet = Enumerable.Range(0, width / height)
-                    .Select(i => new Sprite(name + "_" + i, texture, new Rect(i * height, 0, height, height)))
+                    .Select(i => new Sprite(name + "_" + i, new Rect(i * height, 0, height, height)))
                     .ToArray();
                 sheets[path] = sheet;
             }

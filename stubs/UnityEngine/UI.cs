@@ -137,10 +137,8 @@ namespace UnityEngine.UI
             set => m_Text = value ?? "";
         }
 
-        // Whether typing goes into this field (the host's "type" command writes text).
-        public bool isFocused { get; private set; }
-
-        public void ActivateInputField() => isFocused = true;
+        // Gives the field the keyboard on a phone; the host's "type" command writes the text.
+        public void ActivateInputField() { }
     }
 
     public class GridLayoutGroup : MonoBehaviour
