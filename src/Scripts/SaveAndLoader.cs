@@ -114,6 +114,7 @@ public static class SaveAndLoader
 
         // その他パラメータ
         saveData.bringInItemNum = DungeonGlobal.BringInItemNum;
+        saveData.difficultyType = DungeonGlobal.difficultyType;
         saveData.defeatedEnemyNum = DungeonGlobal.defeatedEnemyNum;
         saveData.elapsedTime = DungeonGlobal.elapsedTime;
         saveData.elapsedTurn = DungeonGlobal.elapsedTurn;
@@ -617,6 +618,7 @@ public class SaveDataDungeon
     public List<string> mysteryNameList;
 
     public int bringInItemNum;
+    public Const.DifficultyType difficultyType;
 
     public float elapsedTime;
     public int elapsedTurn;

@@ -14,73 +14,6 @@ using static GameAccess;
 public class CombatTests
 {
 
-    // Every message the window showed while the commands ran.
-    static string Play(params string[] commands) => Watch(() => { foreach (string command in commands) Host.Run(command); });
-
-    static string Watch(System.Action action)
-    {
-        var seen = new List<string>();
-        Text window = Get<Text>(Get<object>(Get<object>(Manager, "dungeonUIManager"), "dungeonWindow"), "textMessage");
-        Manager.StartCoroutine(Record(window, seen));
-        action();
-        seen.Add(null); // 記録を止める
-        seen.Remove(null);
-        return string.Join("\n", seen);
-    }
-
-    static IEnumerator Record(Text window, List<string> seen)
-    {
-        string shown = "";
-        while (!seen.Contains(null))
-        {
-            if (window.text != shown)
-                seen.AddRange((window.text.StartsWith(shown) ? window.text.Substring(shown.Length) : window.text).Split('\n', System.StringSplitOptions.RemoveEmptyEntries));
-            shown = window.text;
-            yield return null;
-        }
-    }
-
-    // The first floor of はじまりの洞窟 without its enemies.
-    static Player EnterDungeon()
-    {
-        GameFixture.EnterDungeon();
-        foreach (Enemy enemy in Enemies) Object.Destroy(enemy.GetImage().gameObject);
-        Enemies.Clear();
-        Get<List<Character>>(Manager, "activeCharacterList").Clear();
-        return Hero;
-    }
-
-    // An enemy `distance` cells ahead of the hero (who is moved to and turned towards an open line in a room, on bare ground).
-    static Enemy Place(int id, int distance = 1)
-    {
-        Player hero = Hero;
-        var starts = new List<Vector2> { hero.GetPosition() };
-        foreach (MapFloor floor in Map.mapFloorList) starts.AddRange(floor.mapPartsNoJunctionList.ConvertAll(v => v.GetPosition()));
-        foreach (Vector2 start in starts)
-            for (int d = 0; d < 8; d++)
-            {
-                Vector2 step = Utility.GetDirection((Const.DirectionTYPE)d);
-                bool open = true;
-                for (int i = 1; i <= distance; i++) open &= Utility.IsReachable(Map, start + step * (i - 1), start + step * i) && !Enemies.Exists(e => e.GetPosition() == start + step * i)
-                    && Map.GetMapParts(start).InFloor() && Map.GetMapParts(start + step * i).GetMapAggregate() == Map.GetMapParts(start).GetMapAggregate()
-                    && Map.GetMapParts(start).ornament == null && Map.GetMapParts(start + step * i).ornament == null;
-                if (!open) continue;
-                hero.SetPosition(start);
-                Call("UpdatePlayerSight", start);
-                hero.SetDirection((Const.DirectionTYPE)d);
-                hero.UpdatePlayerDirectionSprite();
-                var enemy = new Enemy(id);
-                enemy.SetPosition(start + step * distance);
-                Call("GenerateEnemy", enemy, false, false, true, true);
-                Call("UpdateEnemySight", enemy);
-                Call("UpdateEnemyStrategy", enemy, false);
-                typeof(DungeonManager).GetField("activeCharacterList", Private).SetValue(Manager, Call("GetActiveCharacters"));
-                Call("UpdateView");
-                return enemy;
-            }
-        return null;
-    }
-
     static int Items() => Map.mapFloorList.ConvertAll(f => f.mapPartsList.FindAll(v => v.ornament is Item).Count).Sum();
 
     static void Remove(Enemy enemy)
@@ -114,14 +47,14 @@ public class CombatTests
     [Fact]
     public void HeroAttacksMissesKillsAndLevelsUp()
     {
-        Player hero = EnterDungeon();
+        Player hero = EnterWithoutEnemies();
         Enemy kobold = Place(2);
         kobold.SetFreeze(true);
         kobold.enemyStatus.evasion = 100;
-        Assert.Contains("勇者の攻撃!\nミス！ダメージを与えられなかった。", Play("tap 攻撃"));
+        Assert.Contains("勇者の攻撃!\nミス！ダメージを与えられなかった。", Messages("tap 攻撃"));
         kobold.enemyStatus.evasion = 0;
         string log = "";
-        for (int i = 0; i < 5 && !log.Contains("のダメージを与えた！"); i++) log += Play("tap 攻撃");
+        for (int i = 0; i < 5 && !log.Contains("のダメージを与えた！"); i++) log += Messages("tap 攻撃");
         Assert.Matches("コボルトに[0-9]+のダメージを与えた！", log);
 
         Remove(kobold);
@@ -133,7 +66,7 @@ public class CombatTests
         int items = Items();
         int maxHP = hero.GetMaxHP();
         log = "";
-        for (int i = 0; i < 5 && golem.IsAlive(); i++) log += Play("tap 攻撃");
+        for (int i = 0; i < 5 && golem.IsAlive(); i++) log += Messages("tap 攻撃");
         Assert.Contains("ゴーレムを倒した！\n120の経験値を獲得した。", log);
         Assert.Contains("レベルが上がった！", log);
         Assert.True(hero.GetLevel() > 1 && hero.GetMaxHP() > maxHP);
@@ -145,18 +78,18 @@ public class CombatTests
     [Fact]
     public void AttackRevealsTrapsAndCharmStopsIt()
     {
-        Player hero = EnterDungeon();
+        Player hero = EnterWithoutEnemies();
         Enemy slime = Place(1);
         Remove(slime);
         var trap = new Trap(DungeonGlobal.GetRandomTrapId());
         Map.GetMapParts(slime.GetPosition()).SetOrnament(trap);
         Generator.GenerateOrnament(trap);
-        Play("tap 攻撃");
+        Messages("tap 攻撃");
         Assert.True(trap.isRevealed);
         Assert.Contains("^", Host.Run("show"));
 
         hero.SetStatusEffect(Const.ItemEffectType.Charm, 5);
-        Assert.Equal("魅了されているので攻撃ができない！", Play("tap 攻撃"));
+        Assert.Equal("魅了されているので攻撃ができない！", Messages("tap 攻撃"));
         Assert.False(Busy);
     }
 
@@ -164,7 +97,7 @@ public class CombatTests
     [Fact]
     public void EnemiesApproachBySpeedAndAttack()
     {
-        Player hero = EnterDungeon();
+        Player hero = EnterWithoutEnemies();
         Enemy kobold = Place(2, 3);
         Skip();
         Assert.Equal(2, Distance(kobold));
@@ -173,18 +106,18 @@ public class CombatTests
         Assert.Contains("のダメージを受けた！", log);
         Assert.True(hero.GetHP() < hero.GetMaxHP());
 
-        EnterDungeon();
+        EnterWithoutEnemies();
         Enemy bat = Place(12, 3);
         Skip();
         Assert.Equal(1, Distance(bat));
 
-        EnterDungeon();
+        EnterWithoutEnemies();
         Enemy golem = Place(19, 3);
         Skip();
         Skip();
         Assert.Equal(2, Distance(golem));
 
-        EnterDungeon();
+        EnterWithoutEnemies();
         Enemy sleeper = Place(2, 2);
         sleeper.SetLightSleep(true);
         Vector2 position = sleeper.GetPosition();
@@ -192,7 +125,7 @@ public class CombatTests
         Skip();
         Assert.Equal(position, sleeper.GetPosition());
 
-        EnterDungeon();
+        EnterWithoutEnemies();
         Enemy neighbour = Place(2);
         neighbour.SetLightSleep(true);
         for (int t = 0; t < 20 && neighbour.IsLightSleep(); t++) Skip(); // 隣にいると半々で起きる
@@ -208,12 +141,11 @@ public class CombatTests
     [InlineData(9, 1, "どくサソリの毒攻撃！\n勇者はちからが1下がった。")]
     [InlineData(10, 1, "さびスライムの酸攻撃！")]
     [InlineData(11, 1, "勇者に魅了の効果を与えた！\n勇者は攻撃ができなくなった。")]
-    [InlineData(12, 1, "吸血コウモリの吸血攻撃！")]
     [InlineData(17, 1, "死神の大きなツノによる攻撃!\n66のダメージを受けた！")]
     [InlineData(18, 2, "ドラゴンは炎を吐いた。\n40のダメージを受けた！")]
     public void SpecialEnemiesAttack(int id, int distance, string expected)
     {
-        EnterDungeon().AddMaxHP(900);
+        EnterWithoutEnemies().AddMaxHP(900);
         Place(id, distance);
         Assert.Contains(expected, SkipUntil(expected));
     }
@@ -222,31 +154,29 @@ public class CombatTests
     [Fact]
     public void ArrowsDrainShieldAndWarp()
     {
-        Player hero = EnterDungeon();
+        Player hero = EnterWithoutEnemies();
         hero.AddMaxHP(900);
         Place(3, 3);
         hero.GetPlayerStatus().evasion = 100;
         SkipUntil("を撃った。");
         Assert.Equal(801, ((Item)Map.GetOrnament(hero.GetPosition())).master.id);
 
-        EnterDungeon().AddMaxHP(900);
+        EnterWithoutEnemies().AddMaxHP(900);
         Enemy bat = Place(12);
         bat.enemyStatus.hp = 1;
         bat.enemyStatus.dexterity = 100;
         Assert.Matches("吸血攻撃！\n心眼必中！！\n[0-9]+のダメージを受けた！\n吸血コウモリのHPが[1-9][0-9]*回復した。", SkipUntil("吸血コウモリのHPが"));
         Assert.True(bat.GetHP() > 1);
 
-        hero = EnterDungeon();
+        hero = EnterWithoutEnemies();
         hero.AddMaxHP(900);
-        var shield = new Item(401, false);
-        shield.master = JsonUtility.FromJson<ItemData>(JsonUtility.ToJson(shield.master));
-        shield.master.effect_type = Const.ItemEffectType.DragonKiller;
+        var shield = new Item(407, false);
         hero.AddItem(shield);
         hero.Equip(shield);
         Place(18, 2);
         Assert.Contains("ドラゴンは炎を吐いた。\n20のダメージを受けた！", SkipUntil("炎を吐いた。"));
 
-        hero = EnterDungeon();
+        hero = EnterWithoutEnemies();
         hero.AddMaxHP(900);
         Place(5, 2);
         Vector2 start = hero.GetPosition();
@@ -258,7 +188,7 @@ public class CombatTests
     [Fact]
     public void EscapeBombAndMimic()
     {
-        Player hero = EnterDungeon();
+        Player hero = EnterWithoutEnemies();
         hero.AddMaxHP(900);
         Enemy thief = Place(8);
         thief.SetFreeze(true);
@@ -266,22 +196,22 @@ public class CombatTests
         thief.enemyStatus.hp = 100;
         Vector2 spot = thief.GetPosition();
         string log = "";
-        for (int i = 0; i < 5 && !log.Contains("のダメージを与えた！"); i++) log += Play("tap 攻撃", "wait 3");
+        for (int i = 0; i < 5 && !log.Contains("のダメージを与えた！"); i++) log += Messages("tap 攻撃", "wait 3");
         Assert.NotEqual(spot, thief.GetPosition());
 
-        hero = EnterDungeon();
+        hero = EnterWithoutEnemies();
         hero.AddMaxHP(900);
         Enemy bomb = Place(14);
         bomb.enemyStatus.evasion = 0;
         bomb.enemyStatus.hp = bomb.enemyStatus.max_hp * 6 / 10 + 1;
         log = "";
-        for (int i = 0; i < 5 && !log.Contains("爆発した！"); i++) log += Play("tap 攻撃", "wait 3");
+        for (int i = 0; i < 5 && !log.Contains("爆発した！"); i++) log += Messages("tap 攻撃", "wait 3");
         Assert.Contains("ばくだん岩は爆発した！", log);
         Assert.Contains("50のダメージを受けた！", log);
         Assert.True(bomb.IsDead());
         Assert.DoesNotContain(bomb, Enemies);
 
-        hero = EnterDungeon();
+        hero = EnterWithoutEnemies();
         Enemy mimic = Place(13);
         Remove(mimic);
         Call("GenerateEnemy", mimic, false, false, true, false);
@@ -296,11 +226,11 @@ public class CombatTests
     [Fact]
     public void RandomEnemiesAndMonsterHouse()
     {
-        Player hero = EnterDungeon();
+        Player hero = EnterWithoutEnemies();
         for (int t = 0; t < 1000 && Enemies.Count == 0; t++) Skip(); // 1ターンに1%
         Assert.NotEmpty(Enemies);
 
-        hero = EnterDungeon();
+        hero = EnterWithoutEnemies();
         DungeonGenerator.GenerateMonsterHouse(Map, Enemies, hero);
         Enemies.ForEach(v => Call("GenerateEnemy", v, false, false, false, true));
         MapFloor house = Map.mapFloorList.Find(v => v.isMonsterHouse);
@@ -314,7 +244,7 @@ public class CombatTests
     [Fact]
     public void StrategyChoice()
     {
-        Player hero = EnterDungeon();
+        Player hero = EnterWithoutEnemies();
         Enemy kobold = Place(2, 2);
         Assert.IsType<StrategyPlayerSearch>(kobold.strategy);
         Vector2 step = kobold.GetNextPositionBySearch(Map, hero.GetPosition(), hero, Enemies);
@@ -325,7 +255,7 @@ public class CombatTests
         kobold.SetStatusEffect(Const.ItemEffectType.Dark, 5);
         Assert.IsType<StrategyDark>(kobold.strategy);
 
-        hero = EnterDungeon();
+        hero = EnterWithoutEnemies();
         Enemy thief = Place(8, 2);
         Assert.IsType<StrategyEscape>(thief.strategy);
     }
@@ -334,7 +264,7 @@ public class CombatTests
     [Fact]
     public void AttackTypeChoice()
     {
-        EnterDungeon();
+        EnterWithoutEnemies();
         var archer = new Enemy(3);
         Assert.Equal(Const.EnemyType.Arrow, archer.GetAttackType());
         archer.item.SetAmount(0);

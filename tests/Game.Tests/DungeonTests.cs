@@ -21,25 +21,10 @@ public class DungeonTests
         return Play("tap TAP TO START", "tap ダンジョン", "tap " + dungeon, "tap 決定");
     }
 
-    // The first floor without its enemies.
-    static Player EnterWithoutEnemies()
-    {
-        GameFixture.EnterDungeon();
-        foreach (Enemy enemy in Enemies) Object.Destroy(enemy.GetImage().gameObject);
-        Enemies.Clear();
-        Get<List<Character>>(Manager, "activeCharacterList").Clear();
-        return Hero;
-    }
-
     static IEnumerable<Vector2> Cells() => Enumerable.Range(0, Map.mapSizeWidth).SelectMany(x => Enumerable.Range(0, Map.mapSizeHeight).Select(y => new Vector2(x, y)));
 
     // A short touch on a pad button.
     static string Tap(Const.DirectionTYPE direction) => Play("touch " + direction, "release");
-
-    // A direction in which the hero can take at least one step.
-    static Const.DirectionTYPE FreeDirection(Player hero) => Enumerable.Range(0, 8).Select(d => (Const.DirectionTYPE)d)
-        .First(d => Utility.IsReachable(Map, hero.GetPosition(), hero.GetPosition() + Utility.GetDirection(d))
-            && Map.GetOrnamentType(hero.GetPosition() + Utility.GetDirection(d)) == Const.OrnamentType.Empty);
 
     [Fact]
     public void TipsCountDownAndLoadTheDungeon()
@@ -83,7 +68,7 @@ public class DungeonTests
     public void PadWalksTurnsAndSteps()
     {
         Player hero = EnterWithoutEnemies();
-        Const.DirectionTYPE direction = FreeDirection(hero);
+        Const.DirectionTYPE direction = FreeDirection();
         Vector2 start = hero.GetPosition();
         Tap(direction);
         Assert.Equal(start + Utility.GetDirection(direction), hero.GetPosition());
@@ -108,10 +93,13 @@ public class DungeonTests
             .First(d => Map.IsSpace(stairs - Utility.GetDirection(d)) && Utility.IsReachable(Map, stairs - Utility.GetDirection(d), stairs));
         hero.SetPosition(stairs - Utility.GetDirection(into));
         Assert.Contains("階段を降りますか？", Tap(into));
+        Tap((Const.DirectionTYPE)(7 - (int)into)); // 答えるまでは動けない
+        Assert.Equal(stairs, hero.GetPosition());
         Assert.DoesNotContain("階段を降りますか？", Play("tap いいえ"));
 
         hero.SetPosition(stairs);
-        Assert.Contains("はじまりの洞窟\n地下2階", Seen("tap 足元", "tap はい"));
+        Text title = Get<Text>(Get<Fader>(Get<object>("dungeonUIManager"), "fader"), "title");
+        Assert.Contains("はじまりの洞窟\n地下2階", Watch(() => Play("tap 足元", "tap はい"), title));
         Assert.Contains("地下2階", Host.Run("show"));
         // 3階へは広告 (その場で閉じる) のあとで
         Vector2 next = Cells().First(p => Map.GetOrnamentType(p) == Const.OrnamentType.DownStairs);
@@ -130,25 +118,5 @@ public class DungeonTests
         Assert.All(room.GetSightList(), parts => Assert.True(Map.disruptList[(int)parts.GetPosition().y, (int)parts.GetPosition().x]));
         Assert.Contains(Cells(), cell => !Map.disruptList[(int)cell.y, (int)cell.x]);
         Assert.All(Enemies, enemy => Assert.Equal(Map.InPlayerSignt(hero.GetPosition(), enemy.GetPosition()), enemy.GetImage().gameObject.activeSelf));
-    }
-
-    // Every text that was on screen while the commands ran.
-    static string Seen(params string[] commands)
-    {
-        var seen = new HashSet<string>();
-        var done = new List<bool>();
-        Manager.StartCoroutine(Record(seen, done));
-        foreach (string command in commands) Host.Run(command);
-        done.Add(true);
-        return string.Join("\n", seen);
-    }
-
-    static IEnumerator Record(HashSet<string> seen, List<bool> done)
-    {
-        while (done.Count == 0)
-        {
-            foreach (Text text in Object.FindObjectsOfType<Text>()) if (text.gameObject.activeInHierarchy) seen.Add(text.text);
-            yield return null;
-        }
     }
 }

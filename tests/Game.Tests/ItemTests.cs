@@ -14,8 +14,7 @@ public class ItemTests
     // The first floor of the dungeon without its enemies, with these items in the bag.
     static List<Item> Enter(string dungeon, params int[] ids)
     {
-        GameFixture.EnterDungeon(dungeon);
-        RemoveEnemies();
+        EnterWithoutEnemies(dungeon);
         var items = new List<Item>();
         foreach (int id in ids)
         {
@@ -25,42 +24,6 @@ public class ItemTests
             items.Add(item);
         }
         return items;
-    }
-
-    static void RemoveEnemies()
-    {
-        foreach (Enemy enemy in Get<List<Enemy>>("enemies")) Object.Destroy(enemy.GetImage().gameObject);
-        Get<List<Enemy>>("enemies").Clear();
-        Get<List<Character>>("activeCharacterList").Clear();
-    }
-
-    // Chooses the item in the bag and one of its actions.
-    static string Use(Item item, string action, params string[] more)
-    {
-        var commands = new List<string> { "tap 道具", "tap " + item.GetDescriptionName(), "tap " + action };
-        commands.AddRange(more);
-        commands.Add("wait 3");
-        return Play(commands.ToArray());
-    }
-
-    // A コボルト `distance` cells ahead of the hero, who is turned towards an open line.
-    static Enemy Place(int distance)
-    {
-        for (int d = 0; d < 8; d++)
-        {
-            Vector2 step = Utility.GetDirection((Const.DirectionTYPE)d);
-            bool open = true;
-            for (int i = 1; i <= distance + 1; i++) open &= Utility.IsReachable(Map, Hero.GetPosition() + step * (i - 1), Hero.GetPosition() + step * i);
-            if (!open) continue;
-            Hero.SetDirection((Const.DirectionTYPE)d);
-            var enemy = new Enemy(2);
-            enemy.SetPosition(Hero.GetPosition() + step * distance);
-            Call("GenerateEnemy", enemy, false, false, true, true);
-            Call("UpdateEnemySight", enemy);
-            Call("UpdateView");
-            return enemy;
-        }
-        return null;
     }
 
     // 道具: the bag, 整頓 (swords before herbs), and the actions the chosen item allows
@@ -120,8 +83,11 @@ public class ItemTests
     public void StaffHitsTheFirstEnemyAndBreaksWhenEmpty()
     {
         List<Item> staffs = Enter("はじまりの洞窟", 702, 701);
-        Place(2);
-        Assert.Contains("睡眠の杖を振った。\nコボルトに睡眠の効果を与えた！", Use(staffs[0], "振る"));
+        Place(2, 2);
+        GlobalData.IsInitStaff = true;
+        Assert.Contains("杖について", Use(staffs[0], "振る"));
+        Assert.Contains("睡眠の杖を振った。\nコボルトに睡眠の効果を与えた！", Play("tap 閉じる", "wait 3"));
+        Assert.False(SaveAndLoader.LoadGlobalData().IsInitStaff);
         Assert.Equal(0, staffs[0].GetAmount());
         Assert.Contains("睡眠の杖を壊してしまった。", Use(staffs[0], "振る"));
         Assert.False(Hero.HasItem(staffs[0]));
@@ -136,10 +102,16 @@ public class ItemTests
     [Fact]
     public void ArrowButtonShootsTheEquippedStack()
     {
-        Item arrows = Enter("はじまりの洞窟", 801)[0];
+        List<Item> items = Enter("はじまりの洞窟", 801, 803);
+        Item arrows = items[0], silver = items[1];
+        Use(silver, "置く");
+        Hero.SetPosition(Map.GetMapPartsIncludeOrnament().Find(p => p.ornament == silver).GetPosition());
+        Play("tap 足元", "tap 撃つ", "wait 3"); // 装備していない最後の銀の矢を足元から
+        Assert.Null(Map.GetMapPartsIncludeOrnament().Find(p => p.ornament == silver));
+        Assert.False(Get<bool>("isUpdate"));
         arrows.SetAmount(3);
         Assert.Contains("[3]\n", Use(arrows, "装備する"));
-        Place(2);
+        Place(2, 2);
         Assert.Contains("[2]\n", Play("tap 3", "wait 3"));
         Assert.Equal(2, arrows.GetAmount());
     }
@@ -168,7 +140,7 @@ public class ItemTests
         Assert.Contains("弟切草を拾った。", Play("tap 拾う", "wait 2"));
         Assert.True(Hero.HasItem(items[0]));
 
-        Place(2).enemyStatus.evasion = 0;
+        Place(2, 2).enemyStatus.evasion = 0;
         Assert.Contains("勇者は弟切草を投げた。\nコボルトのHPが100回復した。", Use(items[0], "投げる"));
         Assert.False(Hero.HasItem(items[0]));
 
@@ -201,10 +173,8 @@ public class ItemTests
         List<MapParts> parts = Map.GetMapPartsIncludeOrnament();
         Hero.SetPosition(parts.Find(p => p.GetOrnamentType() == Const.OrnamentType.DownStairs).GetPosition());
         Assert.Contains("階段を降りますか？\n[はい]\n[いいえ]", Play("tap 足元"));
-        MapParts trap = parts.Find(p => p.GetOrnamentType() == Const.OrnamentType.Trap);
-        if (trap == null) return;
-        Hero.SetPosition(trap.GetPosition());
-        Assert.Contains(((Trap)trap.ornament).GetName() + "を踏みますか?\n[はい]\n[いいえ]", Play("tap いいえ", "tap 足元"));
+        Hero.SetPosition(Hero.GetPosition() + Utility.GetDirection(PlaceTrap(2)));
+        Assert.Contains("毒矢の罠を踏みますか?\n[はい]\n[いいえ]", Play("tap いいえ", "tap 足元"));
     }
 
     // Names with +N, [N], [呪], [★]; prices; sort order by kind

@@ -14,22 +14,6 @@ using static GameAccess;
 public class LifeTests
 {
 
-    // The first floor of はじまりの洞窟 without its enemies.
-    static Player Enter(string dungeon = "はじまりの洞窟")
-    {
-        GameFixture.EnterDungeon(dungeon);
-        foreach (Enemy enemy in Get<List<Enemy>>("enemies")) Object.Destroy(enemy.GetImage().gameObject);
-        Get<List<Enemy>>("enemies").Clear();
-        Get<List<Character>>("activeCharacterList").Clear();
-        return Hero;
-    }
-
-    // A direction in which the hero can take one step onto empty ground.
-    static Const.DirectionTYPE FreeDirection() => Enumerable.Range(0, 8).Select(d => (Const.DirectionTYPE)d)
-        .First(d => Utility.IsReachable(Map, Hero.GetPosition(), Hero.GetPosition() + Utility.GetDirection(d))
-            && Map.GetOrnamentType(Hero.GetPosition() + Utility.GetDirection(d)) == Const.OrnamentType.Empty
-            && !Get<List<Enemy>>("enemies").Exists(enemy => enemy.GetPosition() == Hero.GetPosition() + Utility.GetDirection(d)));
-
     // A short touch on a pad button: the finger is lifted once the hero has moved.
     static string Step(Const.DirectionTYPE direction)
     {
@@ -41,17 +25,6 @@ public class LifeTests
     {
         while (Hero.GetPosition() == from) yield return null;
         Input.SetTouch(false, Vector2.zero);
-    }
-
-    // A hidden trap of this kind one step away; returns the direction to it.
-    static Const.DirectionTYPE PlaceTrap(int id)
-    {
-        Const.DirectionTYPE direction = FreeDirection();
-        var trap = new Trap(id);
-        DungeonTrapGenerator.Generate(Map, Map.GetMapParts(Hero.GetPosition() + Utility.GetDirection(direction)), trap);
-        Generator.GenerateOrnament(trap);
-        Call("UpdateView");
-        return direction;
     }
 
     // Steps onto the trap (and back off) until it goes off.
@@ -71,15 +44,11 @@ public class LifeTests
     // The status bar and the mini map, without the messages.
     static string Board(string screen) => string.Join("\n", screen.Split('\n').Where(line => System.Text.RegularExpressions.Regex.IsMatch(line, @"^([.@>!?E^ ]+|[0-9/]+|Lv\.[0-9]+|地下[0-9]+階)$")));
 
-    // Chooses the item in the bag and one of its actions.
-    static string Use(Item item, string action, params string[] more) =>
-        Play(new[] { "tap 道具", "tap " + item.GetDescriptionName(), "tap " + action }.Concat(more).Append("wait 3").ToArray());
-
     // 罠: 見えないまま踏むと発動するか不発、効果 (毒矢のダメージ) のあと耐久が尽きて壊れる
     [Fact]
     public void TrapsAreHiddenGoOffOrFailAndBreak()
     {
-        Enter();
+        EnterWithoutEnemies();
         GlobalData.IsInitTrap = false;
         Const.DirectionTYPE direction = PlaceTrap(2);
         Const.DirectionTYPE back = (Const.DirectionTYPE)(7 - (int)direction);
@@ -107,13 +76,17 @@ public class LifeTests
         }
         Assert.Contains("罠は壊れた。", broken);
         Assert.Equal(Const.OrnamentType.Empty, Map.GetOrnamentType(Hero.GetPosition()));
+        Assert.Contains("落とし穴を踏んだ。", Watch(() => StepOnTrap(PlaceTrap(0))));
+        Assert.Contains("地下2階", Play("wait 5"));
+        Assert.Equal(2, Hero.GetCurrentFloorNum());
+        Assert.Same(Get<GameObject>("mapObjectsContainer").transform, Hero.GetImage().transform.parent);
     }
 
     // 満腹度: 歩くと減り、警告は一度ずつ、0 で HP が減る; パンで回復、満腹なら最大値が上がる
     [Fact]
     public void HungerFallsWarnsOnceStarvesAndBreadRestores()
     {
-        Enter();
+        EnterWithoutEnemies();
         GlobalData.IsInitHungry = false;
         Const.DirectionTYPE direction = FreeDirection(), back = (Const.DirectionTYPE)(7 - (int)direction);
         Hero.SubHungry(Hero.GetHungry() - 3010);
@@ -136,13 +109,18 @@ public class LifeTests
         Hero.AddItem(more);
         Use(more, "食べる");
         Assert.Equal(11000, Hero.GetMaxHungry());
+        Hero.SubHungry(Hero.GetHungry());
+        Hero.hungryState = Player.HungryState.NoticedThird3;
+        Hero.SubHP(Hero.GetHP() - 1);
+        Assert.Contains("勇者は死んでしまった！", Step(back)); // 餓死
+        Assert.Contains("死んでしまいました", Play("wait 3"));
     }
 
     // チュートリアル: DASH と STEP の説明は最初の一度だけ、見たことはセーブされる
     [Fact]
     public void TutorialsOpenOnceAndAreSaved()
     {
-        Enter();
+        EnterWithoutEnemies();
         GlobalData.IsInitDash = GlobalData.IsInitStep = true;
         Assert.Contains("DASHボタンをいちどタップするとDASHモードになります。", Play("tap DASH", "wait 1"));
         Assert.DoesNotContain("DASHモード", Play("tap 閉じる", "tap DASH", "wait 1"));
@@ -164,18 +142,20 @@ public class LifeTests
         PlaceTrap(3);
         DungeonGlobal.nicknamelist[109] = "にがい草";
         Hero.SetStatusEffect(Const.ItemEffectType.Slow);
-        Get<List<Enemy>>("enemies").ForEach(enemy => enemy.SetStatusEffect(Const.ItemEffectType.Sleep)); // 誰も勇者を襲わない
+        Enemies.ForEach(enemy => enemy.SetStatusEffect(Const.ItemEffectType.Sleep)); // 誰も勇者を襲わない
         string before = Step(FreeDirection());
         var hero = (Hero.GetPosition(), Hero.GetHP(), Hero.GetHungry(), DungeonGlobal.elapsedTurn, string.Join(",", Hero.itemList.Select(item => item.master.id)));
-        string enemies = string.Join(",", Get<List<Enemy>>("enemies").Select(enemy => enemy.GetPosition()));
+        string enemies = string.Join(",", Enemies.Select(enemy => enemy.GetPosition()));
         int traps = Map.GetMapPartsIncludeOrnament().Count(parts => parts.IsTrap());
 
         Host.Start();
+        GlobalData.selectedDifficultyType = Const.DifficultyType.Hard; // 起動し直した後の既定値
         Assert.Contains("つづきから開始しますか？", Play("tap TAP TO START"));
         Assert.Equal(Board(before), Board(Play("tap はい", "wait 10")));
+        Assert.Equal(Const.DifficultyType.Easy, DungeonGlobal.difficultyType);
         Assert.Equal(hero, (Hero.GetPosition(), Hero.GetHP(), Hero.GetHungry(), DungeonGlobal.elapsedTurn, string.Join(",", Hero.itemList.Select(item => item.master.id))));
         Assert.Equal("にがい草", DungeonGlobal.nicknamelist[109]);
-        Assert.Equal(enemies, string.Join(",", Get<List<Enemy>>("enemies").Select(enemy => enemy.GetPosition())));
+        Assert.Equal(enemies, string.Join(",", Enemies.Select(enemy => enemy.GetPosition())));
         Assert.Equal(traps, Map.GetMapPartsIncludeOrnament().Count(parts => parts.IsTrap()));
         Assert.True(Hero.hasStatusEffect(Const.ItemEffectType.Slow));
         Vector2 at = Hero.GetPosition();
@@ -187,7 +167,7 @@ public class LifeTests
     [Fact]
     public void ReturnScrollGoesHomeWithTheBag()
     {
-        Enter();
+        EnterWithoutEnemies();
         GlobalData.IsInitReturn = false;
         var scroll = new Item(207, true);
         Hero.AddItem(scroll);
@@ -205,7 +185,7 @@ public class LifeTests
     [Fact]
     public void DeathOffersRebirthThatFailsUnpaidAndGivingUpReturnsEmptyHanded()
     {
-        Enter();
+        EnterWithoutEnemies();
         Hero.SubHP(Hero.GetHP() - 1);
         GlobalData.IsInitTrap = false;
         Assert.Contains("勇者は死んでしまった！", StepOnTrap(PlaceTrap(2)));
@@ -236,7 +216,7 @@ public class LifeTests
     [Fact]
     public void MenuShowsStatusSavesVolumeRenamesAndRetires()
     {
-        Enter();
+        EnterWithoutEnemies();
         Assert.Contains("メニュー\nダンジョン　はじまりの洞窟\nちから　　　", Play("tap メニュー"));
         Assert.Contains("<BGMSlider: ", Play("tap 音量設定"));
         Play("slide BGMSlider 0.25", "tap 閉じる");

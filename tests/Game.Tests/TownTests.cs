@@ -111,6 +111,9 @@ public class TownTests : IDisposable
         Assert.DoesNotContain("[動画でマニー獲得]", after);
         GlobalData.lastRewardedDateTime = DateTime.Now.AddSeconds(-90);
         Assert.Contains("[動画でマニー獲得]", Play("wait 1.5"));
+        Assert.Contains("100マニーを獲得しました。", Play("tap 動画でマニー獲得"));
+        Assert.Equal(210, Saved().money); // 一度の視聴で一度だけ
+        Play("tap 閉じる");
         Play("tap ダンジョン", "tap はじまりの洞窟", "tap 決定");
         Assert.DoesNotContain(banner, BannerView.OnScreen);
     }

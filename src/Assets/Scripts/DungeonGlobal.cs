@@ -164,6 +164,7 @@ public static class DungeonGlobal
 
 		// 持ち込み数
 		DungeonGlobal.BringInItemNum = saveDataDungeon.bringInItemNum;
+		difficultyType = saveDataDungeon.difficultyType;
 	}
 
 

@@ -116,7 +116,13 @@ public partial class DungeonManager : MonoBehaviour {
 		switch (item.itemType) {
 			case Const.ItemType.Staff:
 				isUpdate = true;
-				ShotStaff(item);
+				if (IsTutorialStaff()) {
+					TutorialStaff(() => {
+						ShotStaff(item);
+					});
+				} else {
+					ShotStaff(item);
+				}
 				return;
 			case Const.ItemType.Arrow:
 				isUpdate = true;

@@ -64,7 +64,7 @@ public partial class DungeonManager : MonoBehaviour {
                     if(actor == player) {
                         if(item.GetAmount() <= 0) {
                             // アイテムを持っていて、装備している矢かどうか調べる
-                            if(player.GetEquip(Const.ItemType.Arrow).master.id == item.master.id) {
+                            if(player.IsEquip(item) && player.GetEquip(Const.ItemType.Arrow).master.id == item.master.id) {
                                 // 装備から外す
                                 player.Disequip(item);
                                 // 矢を発射するボタンを消す

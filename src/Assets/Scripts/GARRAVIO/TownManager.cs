@@ -260,7 +260,6 @@ public class TownManager : MonoBehaviour
             {
                 UpdatePosessionMoney();
                 rewardButton.gameObject.SetActive(false);
-                rewardButton.onClick.AddListener(ShowRewardAd);
             });
         }, delegate(object sender, EventArgs args) {
             GlobalData.SoundManager.ContinueBGM();

@@ -435,6 +435,14 @@ public partial class DungeonManager : MonoBehaviour
 
             int messageIntervalMillisecond = SetHungryState(); // 満腹度の変化があったら時間調整する
 
+            // 餓死したなら
+            if (player.IsDead())
+            {
+                dungeonUIManager.Message(player.GetName() + "は死んでしまった！");
+                ShowRebirthPopup(FinishTurn);
+                return;
+            }
+
             if(messageIntervalMillisecond > 0)
             {
                 inputManager.Release();
@@ -551,7 +559,7 @@ public partial class DungeonManager : MonoBehaviour
                     }
                 }
                 // その他の装飾を踏んでいるなら
-                else if(underfoot.ornamentType != Const.OrnamentType.None)
+                else if(underfoot.ornamentType != Const.OrnamentType.None && underfoot.ornamentType != Const.OrnamentType.DownStairs)
                 {
                     FinishTurn();
                 }

@@ -566,6 +566,7 @@ public partial class DungeonManager : MonoBehaviour {
 		} else if(effectData.effect_type == Const.ItemEffectType.Pitfall) {
 			StartCoroutine(CPitfall(actor, () => {
 				callback.Invoke();
+				GoToNextFloor();
 			}));
 		} else if(effectData.effect_type == Const.ItemEffectType.Replace) {
 			Vector2 buffer = actor.GetPosition();
