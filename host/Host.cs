@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using GoogleMobileAds.Api;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -96,7 +97,7 @@ public static class Host
     }
 
     // What is on screen: every active Text, the buttons as [label], input fields as {name: text},
-    // sliders as <name: value>, and the dungeon's mini map.
+    // sliders as <name: value>, the dungeon's mini map, and the ad banners (one line each).
     public static string Show()
     {
         var screen = new StringBuilder("== " + SceneManager.GetActiveScene().name + " ==");
@@ -105,6 +106,7 @@ public static class Host
         screen.AppendLine();
         foreach (GameObject root in Engine.RootObjects()) Describe(root.transform, screen);
         if (Scenes.MiniMap != null && Scenes.MiniMap.gameObject.activeInHierarchy) DrawMap(screen);
+        foreach (BannerView banner in BannerView.OnScreen) screen.AppendLine(banner.ToString());
         return screen.ToString();
     }
 

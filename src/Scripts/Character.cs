@@ -6,14 +6,6 @@ using UnityEngine;
 /// </summary>
 public class Character : MapObject
 {
-    /// <summary>
-    /// 空腹の段階（プレイヤーが new で詳しい段階を定める）
-    /// </summary>
-    public enum HungryState
-    {
-        None = 0, //満腹
-    }
-
     const int TurnTime = 100; // 1ターンの時間（turn_num が 100 なら1ターンに1回行動）
 
     public Const.CharacterType characterType;

@@ -288,7 +288,7 @@ public static class SaveAndLoader
         item.SetReveal(saveDataItem.isRevealed);
         item.generatedTurnNum = saveDataItem.generatedTurnNum;
         item.statusEffectList = saveDataItem.statusEffectList;
-        item.statusEffectList.ForEach(v => v.sprite = v.sprite ?? Resources.LoadAll<Sprite>("Icon/icon_status"));
+        item.statusEffectList.ForEach(v => v.sprite = Resources.LoadAll<Sprite>("Icon/icon_status"));
 
         if (saveDataItem.transformTargetId != 0)
         {

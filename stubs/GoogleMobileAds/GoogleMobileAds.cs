@@ -128,7 +128,7 @@ namespace GoogleMobileAds.Api
         public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
 
         // What a video watched to its end pays (the stand-in's setting for the reward unit).
-        public static Reward RewardForUnit { get; set; } = new Reward("マニー", 100);
+        public static Reward RewardForUnit { get; } = new Reward("マニー", 100);
 
         public event EventHandler<Reward> OnAdRewarded;
 

@@ -6,34 +6,22 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType
     {
-        Consumable,
-        NonConsumable,
-        Subscription
+        Consumable
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete,
-        Pending
+        Complete
     }
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
-        ExistingPurchasePending,
-        ProductUnavailable,
-        SignatureInvalid,
-        UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
-        Unknown
+        PaymentDeclined
     }
 
+    // The stand-in store never fails to start.
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
     }
 
     public interface IPurchasingModule
@@ -63,22 +51,19 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.Add(new ProductDefinition(id, type));
+            products.Add(new ProductDefinition(id));
             return this;
         }
     }
 
     public class ProductDefinition
     {
-        internal ProductDefinition(string id, ProductType type)
+        internal ProductDefinition(string id)
         {
             this.id = id;
-            this.type = type;
         }
 
         public string id { get; }
-
-        public ProductType type { get; }
     }
 
     public class ProductMetadata
@@ -120,14 +105,12 @@ namespace UnityEngine.Purchasing
         public Product WithID(string id) => products.Find(product => product.definition.id == id);
     }
 
+    // What was bought; the scripts read nothing of it.
     public class PurchaseEventArgs
     {
-        internal PurchaseEventArgs(Product purchasedProduct)
+        internal PurchaseEventArgs()
         {
-            this.purchasedProduct = purchasedProduct;
         }
-
-        public Product purchasedProduct { get; }
     }
 
     public interface IStoreListener
@@ -160,7 +143,7 @@ namespace UnityEngine.Purchasing
 
         // FOR TESTS ONLY. A test sets it to make InitiatePurchase answer paid (ProcessPurchase) instead of declined.
         // No key, setting or environment variable switches it: outside a test's own call every purchase is unpaid.
-        public static bool TestAnswerPaid;
+        internal static bool TestAnswerPaid;
 
         // Answers at once: every configured product is available at the stand-in's price.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
@@ -184,7 +167,7 @@ namespace UnityEngine.Purchasing
             // No payment is ever taken: the purchase is declined (unless a test asked for paid).
             public void InitiatePurchase(Product product)
             {
-                if (TestAnswerPaid) listener.ProcessPurchase(new PurchaseEventArgs(product));
+                if (TestAnswerPaid) listener.ProcessPurchase(new PurchaseEventArgs());
                 else listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
             }
         }

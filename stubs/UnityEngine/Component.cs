@@ -38,13 +38,13 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        [SerializeField] private bool m_Enabled = true;
+        [SerializeField] private bool isEnabled = true;
 
         // A disabled behaviour gets no Start or Update (it still wakes up, as in Unity).
         public bool enabled
         {
-            get => m_Enabled;
-            set => m_Enabled = value;
+            get => isEnabled;
+            set => isEnabled = value;
         }
     }
 

@@ -52,7 +52,7 @@ namespace UnityEngine
         {
             if (!owner.gameObject.activeInHierarchy)
             {
-                Console.Error.WriteLine("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+                Console.Error.WriteLine("StartCoroutine: '" + owner.name + "' is not active, so the coroutine does not run.");
                 return null;
             }
             var coroutine = new Coroutine(owner, routine);

@@ -168,13 +168,13 @@ namespace UnityEngine
             {
                 case GameObject go when go.isAsset:
                 case Component { gameObject: { isAsset: true } }:
-                    Console.Error.WriteLine("Destroying assets is not permitted to avoid data loss: " + obj.name);
+                    Console.Error.WriteLine("Destroy: '" + obj.name + "' is a loaded asset and stays.");
                     return;
                 case GameObject go:
                     DestroyTree(go);
                     return;
                 case Transform transform:
-                    Console.Error.WriteLine("Can't destroy Transform component of '" + transform.name + "'.");
+                    Console.Error.WriteLine("Destroy: the Transform of '" + transform.name + "' goes only with its GameObject.");
                     return;
                 case Component component:
                     component.gameObject.components.Remove(component);
@@ -233,7 +233,7 @@ namespace UnityEngine
                 received = true;
                 Run(() => method.Invoke(behaviour, null));
             }
-            if (!received) Console.Error.WriteLine("AnimationEvent '" + message + "' on '" + go.name + "' has no receiver!");
+            if (!received) Console.Error.WriteLine("Animation event '" + message + "': no script on '" + go.name + "' has that method.");
         }
 
         // A method of that name without parameters, private ones and those of base classes included.

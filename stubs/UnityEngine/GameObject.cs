@@ -125,7 +125,7 @@ namespace UnityEngine
         {
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (components.Find(require.m_Type0.IsInstanceOfType) is null) AddComponent(require.m_Type0);
+                if (components.Find(require.requiredType.IsInstanceOfType) is null) AddComponent(require.requiredType);
             }
             Component component = AttachComponent(type);
             if (component is MonoBehaviour behaviour && !isAsset && !Engine.Building && activeInHierarchy) Engine.Awake(behaviour);

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Input, Touch and TouchPhase (engine not available here): one mouse button and
-// one finger, whose state the host sets; it is read as of the start of each frame.
+// Stand-in for Unity's UnityEngine.Input, Touch and TouchPhase (engine not available here): one finger, whose state
+// the host sets; it is read as of the start of each frame. The host plays as on a phone: there is no mouse.
 using System;
 
 namespace UnityEngine
@@ -22,39 +22,29 @@ namespace UnityEngine
     public static class Input
     {
         // As set by the host.
-        private static Vector3 hostMousePosition;
-        private static bool hostMouseHeld;
         private static Vector2 hostTouchPosition;
         private static bool hostTouching;
 
         // As seen during the current frame.
-        private static bool mouseHeld, mouseDown, mouseUp;
         private static bool touching;
         private static Touch touch;
 
-        public static Vector3 mousePosition { get; private set; }
+        public static Vector3 mousePosition => Vector3.zero;
 
         public static int touchCount { get; private set; }
 
         public static Touch GetTouch(int index)
         {
-            if (index >= touchCount) throw new ArgumentException("Index out of bounds.");
+            if (index >= touchCount) throw new ArgumentException("GetTouch: there is no touch " + index + ".");
             return touch;
         }
 
-        // Left button (0) only.
-        public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
+        // No mouse: no button is ever pressed.
+        public static bool GetMouseButtonDown(int button) => false;
 
-        public static bool GetMouseButton(int button) => button == 0 && mouseHeld;
+        public static bool GetMouseButton(int button) => false;
 
-        public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
-
-        // For the host: where the mouse is and whether its left button is held, from the next frame on.
-        public static void SetMouse(Vector3 position, bool held)
-        {
-            hostMousePosition = position;
-            hostMouseHeld = held;
-        }
+        public static bool GetMouseButtonUp(int button) => false;
 
         // For the host: whether a finger touches the screen and where, from the next frame on.
         public static void SetTouch(bool down, Vector2 position)
@@ -63,14 +53,9 @@ namespace UnityEngine
             hostTouchPosition = position;
         }
 
-        // "Down"/"Began" only in the frame the press began, "Up"/"Ended" only in the frame it ended.
+        // "Began" only in the frame the touch began, "Ended" only in the frame it ended.
         internal static void BeginFrame()
         {
-            mousePosition = hostMousePosition;
-            mouseDown = hostMouseHeld && !mouseHeld;
-            mouseUp = !hostMouseHeld && mouseHeld;
-            mouseHeld = hostMouseHeld;
-
             if (hostTouching)
             {
                 TouchPhase phase = !touching ? TouchPhase.Began : touch.position != hostTouchPosition ? TouchPhase.Moved : TouchPhase.Stationary;

@@ -27,16 +27,15 @@ namespace UnityEngine
             return Encoding.UTF8.GetString(stream.ToArray());
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            object obj = Create(type);
+            object obj = Create(typeof(T));
             FromJsonOverwrite(json, obj);
-            return obj;
+            return (T)obj;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        // Resources fills a ScriptableObject with it.
+        internal static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             using (JsonDocument document = JsonDocument.Parse(json))
                 Fill(objectToOverwrite, document.RootElement);

@@ -46,7 +46,7 @@ namespace UnityEngine
             GameObject go = target as GameObject ?? ((Component)target).gameObject;
             if (!(go.transform.parent is null))
             {
-                System.Console.Error.WriteLine("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                System.Console.Error.WriteLine("DontDestroyOnLoad: '" + go.name + "' is not a root object and is not kept.");
                 return;
             }
             go.SetPersistent(true);

@@ -6,51 +6,51 @@ namespace UnityEngine
 {
     public class Canvas : Behaviour
     {
-        [SerializeField] private bool m_OverrideSorting;
-        [SerializeField] private int m_SortingOrder;
-        [SerializeField] private Camera m_Camera;
+        [SerializeField] private bool ownSorting;
+        [SerializeField] private int order;
+        [SerializeField] private Camera canvasCamera;
 
         public bool overrideSorting
         {
-            get => m_OverrideSorting;
-            set => m_OverrideSorting = value;
+            get => ownSorting;
+            set => ownSorting = value;
         }
 
         public int sortingOrder
         {
-            get => m_SortingOrder;
-            set => m_SortingOrder = value;
+            get => order;
+            set => order = value;
         }
 
         public Camera worldCamera
         {
-            get => m_Camera;
-            set => m_Camera = value;
+            get => canvasCamera;
+            set => canvasCamera = value;
         }
     }
 
     public class AudioSource : Behaviour
     {
-        [SerializeField] private AudioClip m_audioClip;
-        [SerializeField] private float m_Volume = 1f;
+        [SerializeField] private AudioClip audioClip;
+        [SerializeField] private float level = 1f;
 
         public AudioClip clip
         {
-            get => m_audioClip;
-            set => m_audioClip = value;
+            get => audioClip;
+            set => audioClip = value;
         }
 
         // Kept within 0..1, as in Unity.
         public float volume
         {
-            get => m_Volume;
-            set => m_Volume = Math.Clamp(value, 0f, 1f);
+            get => level;
+            set => level = Math.Clamp(value, 0f, 1f);
         }
 
         public bool isPlaying { get; private set; }
 
         // Without a clip there is nothing to play.
-        public void Play() => isPlaying = !(m_audioClip == null);
+        public void Play() => isPlaying = !(audioClip == null);
 
         public void Stop() => isPlaying = false;
     }

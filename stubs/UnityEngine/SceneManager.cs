@@ -33,7 +33,7 @@ namespace UnityEngine.SceneManagement
         {
             if (!Engine.sceneBuilders.ContainsKey(sceneName))
             {
-                Console.Error.WriteLine("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
+                Console.Error.WriteLine("LoadScene: no scene '" + sceneName + "' is registered.");
                 return;
             }
             pendingScene = sceneName;

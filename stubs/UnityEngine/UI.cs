@@ -10,45 +10,45 @@ namespace UnityEngine.UI
         // Without a material of its own a graphic uses the default one, which all graphics share (as in Unity).
         private static Material defaultGraphicMaterial;
 
-        [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private Material m_Material;
+        [SerializeField] private Color tint = Color.white;
+        [SerializeField] private Material ownMaterial;
 
         public Color color
         {
-            get => m_Color;
-            set => m_Color = value;
+            get => tint;
+            set => tint = value;
         }
 
         public Material material
         {
-            get => m_Material ?? (defaultGraphicMaterial ??= new Material());
-            set => m_Material = value;
+            get => ownMaterial ?? (defaultGraphicMaterial ??= new Material());
+            set => ownMaterial = value;
         }
     }
 
     public class Image : Graphic
     {
-        [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private float m_FillAmount = 1f;
+        [SerializeField] private Sprite picture;
+        [SerializeField] private float fill = 1f;
 
         public Sprite sprite
         {
-            get => m_Sprite;
-            set => m_Sprite = value;
+            get => picture;
+            set => picture = value;
         }
 
         // The shown share of the image, kept within 0..1.
         public float fillAmount
         {
-            get => m_FillAmount;
-            set => m_FillAmount = Math.Clamp(value, 0f, 1f);
+            get => fill;
+            set => fill = Math.Clamp(value, 0f, 1f);
         }
 
         // Sizes the RectTransform to the sprite's size in pixels.
         public void SetNativeSize()
         {
-            if (m_Sprite == null) return;
-            ((RectTransform)transform).sizeDelta = new Vector2(m_Sprite.rect.width, m_Sprite.rect.height);
+            if (picture == null) return;
+            ((RectTransform)transform).sizeDelta = new Vector2(picture.rect.width, picture.rect.height);
         }
     }
 
@@ -60,34 +60,34 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        [SerializeField] private string m_Text = "";
-        [SerializeField] private Font m_Font;
-        [SerializeField] private int m_FontSize = 14;
-        [SerializeField] private VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
+        [SerializeField] private string content = "";
+        [SerializeField] private Font typeface;
+        [SerializeField] private int size = 14;
+        [SerializeField] private VerticalWrapMode overflow = VerticalWrapMode.Truncate;
 
         // Never null: null is stored as "", as in Unity.
         public string text
         {
-            get => m_Text;
-            set => m_Text = value ?? "";
+            get => content;
+            set => content = value ?? "";
         }
 
         public Font font
         {
-            get => m_Font;
-            set => m_Font = value;
+            get => typeface;
+            set => typeface = value;
         }
 
         public int fontSize
         {
-            get => m_FontSize;
-            set => m_FontSize = value;
+            get => size;
+            set => size = value;
         }
 
         public VerticalWrapMode verticalOverflow
         {
-            get => m_VerticalOverflow;
-            set => m_VerticalOverflow = value;
+            get => overflow;
+            set => overflow = value;
         }
     }
 
@@ -98,9 +98,9 @@ namespace UnityEngine.UI
         }
 
         // The host clicks a button with onClick.Invoke().
-        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        [SerializeField] private ButtonClickedEvent clicked = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick => m_OnClick;
+        public ButtonClickedEvent onClick => clicked;
     }
 
     public class Slider : MonoBehaviour
@@ -109,32 +109,32 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private float m_Value;
-        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] private float current;
+        [SerializeField] private SliderEvent changed = new SliderEvent();
 
-        public SliderEvent onValueChanged => m_OnValueChanged;
+        public SliderEvent onValueChanged => changed;
 
         // Setting a different value tells the listeners, as in Unity.
         public float value
         {
-            get => m_Value;
+            get => current;
             set
             {
-                if (m_Value == value) return;
-                m_Value = value;
-                m_OnValueChanged.Invoke(value);
+                if (current == value) return;
+                current = value;
+                changed.Invoke(value);
             }
         }
     }
 
     public class InputField : MonoBehaviour
     {
-        [SerializeField] private string m_Text = "";
+        [SerializeField] private string content = "";
 
         public string text
         {
-            get => m_Text;
-            set => m_Text = value ?? "";
+            get => content;
+            set => content = value ?? "";
         }
 
         // Gives the field the keyboard on a phone; the host's "type" command writes the text.
@@ -143,12 +143,12 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : MonoBehaviour
     {
-        [SerializeField] private Vector2 m_CellSize = new Vector2(100f, 100f);
+        [SerializeField] private Vector2 cell = new Vector2(100f, 100f);
 
         public Vector2 cellSize
         {
-            get => m_CellSize;
-            set => m_CellSize = value;
+            get => cell;
+            set => cell = value;
         }
     }
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using GoogleMobileAds.Api;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -32,13 +31,13 @@ public class DungeonTests
         string tips = ToTips();
         Assert.StartsWith("== Tips ==", tips);
         Assert.DoesNotContain("\\n", tips);
-        Assert.Contains(BannerView.OnScreen, banner => banner.ToString().Contains("300x250"));
+        Assert.Contains(" 300x250 at ", tips);
         string tip = tips.Split('\n')[1];
         bool changed = false;
         for (int i = 0; i < 30 && !changed; i++) changed = !Play("tap 次のTips").Contains(tip);
         Assert.True(changed);
-        int counter = int.Parse(Host.Run("show").Split('\n').Reverse().First(line => line != ""));
-        Assert.True(int.Parse(Play("wait 1").Split('\n').Reverse().First(line => line != "")) < counter);
+        int counter = int.Parse(Host.Run("show").Split('\n').Reverse().First(line => line != "" && line.All(char.IsDigit)));
+        Assert.True(int.Parse(Play("wait 1").Split('\n').Reverse().First(line => line != "" && line.All(char.IsDigit))) < counter);
         Assert.StartsWith("== Dungeon ==", Play("wait 10"));
     }
 

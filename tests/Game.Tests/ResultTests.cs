@@ -105,7 +105,7 @@ public class ResultTests
         GlobalData.money = 4321;
         GlobalData.posessionItemList = new List<Item> { new Item(101) };
         GlobalData.depositedItemList = new List<Item> { new Item(102) };
-        GlobalData.IsInitDash = false;
+        GlobalData.IsInitDash = GlobalData.IsInitPoison = false;
         GlobalData.scoreList = new List<int> { 11, 22, 33 };
         GlobalData.SoundManager.SetBGMVolume(0.25f);
         SaveAndLoader.SaveGlobalData();
@@ -113,7 +113,7 @@ public class ResultTests
         GlobalData.money = 0;
         GlobalData.posessionItemList.Clear();
         GlobalData.depositedItemList.Clear();
-        GlobalData.IsInitDash = true;
+        GlobalData.IsInitDash = GlobalData.IsInitPoison = true;
         GlobalData.scoreList = new List<int> { 0, 0, 0 };
         GlobalData.SoundManager.SetBGMVolume(1f);
         Engine.CallRuntimeInitializeMethods(typeof(GameInitializer).Assembly);
@@ -123,8 +123,9 @@ public class ResultTests
         Assert.Equal("薬草", GlobalData.posessionItemList.Single().GetTrueName());
         Assert.Equal("弟切草", GlobalData.depositedItemList.Single().GetTrueName());
         Assert.False(GlobalData.IsInitDash);
+        Assert.False(GlobalData.IsInitPoison);
         Assert.Equal(0.25f, GlobalData.SoundManager.GetBGMVolume());
-        GlobalData.IsInitDash = true;
+        GlobalData.IsInitDash = GlobalData.IsInitPoison = true;
 
         // セーブのない新しいフォルダで本当に起動し直す
         string empty = Path.Combine(GameFixture.DataPath, "fresh");

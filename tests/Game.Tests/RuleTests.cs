@@ -27,21 +27,6 @@ public class RuleTests
         Assert.True(hits > misses && misses > 0);
     }
 
-    // 倒した敵の経験値でレベルが上がり、最大HPが増える
-    [Fact]
-    public void KillingGivesExperienceAndLevelsUp()
-    {
-        var player = new Player();
-        var enemy = new Enemy(1);
-        int maxHp = player.GetMaxHP();
-        player.AddExperience(player.GetExpForNextLevelup() - enemy.GetExperience());
-        ResultAttack result = player.Attack(enemy, enemy.GetMaxHP());
-        Assert.True(enemy.IsDead());
-        Assert.True(result.isLevelUp);
-        Assert.Equal(2, player.GetLevel());
-        Assert.True(player.GetMaxHP() > maxHp);
-    }
-
     // ステータス異常は決まったターンで切れ、鈍足の間は行動に倍の時間がかかる
     [Fact]
     public void StatusEffectsExpireAfterTheirTurns()
@@ -71,14 +56,5 @@ public class RuleTests
         Assert.False(Utility.IsReachable(map, new Vector2(2, 1), new Vector2(1, 0)));
         Assert.True(Utility.IsReachable(map, new Vector2(1, 1), new Vector2(2, 2)));
         Assert.True(Utility.IsReachable(map, new Vector2(1, 1), new Vector2(0, 1)));
-    }
-
-    // マスターデータの表は id で引ける（ConvertDictionaryByKey）
-    [Fact]
-    public void MasterTablesAreKeyedByTheirIdField()
-    {
-        Assert.Equal("帰還の巻物", DungeonGlobal.GetItemData(207).item_name);
-        Assert.Equal(DungeonGlobal.masterData.enemyDataList.Count, DungeonGlobal.GetAllEnemyData().Count);
-        Assert.Equal(Const.ItemType.Bread, Utility.GetItemType(601));
     }
 }

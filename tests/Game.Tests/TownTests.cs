@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using GoogleMobileAds.Api;
 using Xunit;
 using static GameAccess;
 
@@ -101,8 +100,7 @@ public class TownTests : IDisposable
     public void RewardAdPaysAndComesBackAfter90Seconds()
     {
         GlobalData.lastRewardedDateTime = DateTime.MinValue;
-        Town(0, 0, 10);
-        BannerView banner = BannerView.OnScreen.Last();
+        Assert.Contains(" 320x50 at Bottom", Town(0, 0, 10));
         string reward = Play("tap 動画でマニー獲得");
         Assert.Contains("リワード獲得\n100マニーを獲得しました。", reward);
         Assert.Equal(110, Saved().money);
@@ -114,7 +112,6 @@ public class TownTests : IDisposable
         Assert.Contains("100マニーを獲得しました。", Play("tap 動画でマニー獲得"));
         Assert.Equal(210, Saved().money); // 一度の視聴で一度だけ
         Play("tap 閉じる");
-        Play("tap ダンジョン", "tap はじまりの洞窟", "tap 決定");
-        Assert.DoesNotContain(banner, BannerView.OnScreen);
+        Assert.DoesNotContain(" 320x50 at ", Play("tap ダンジョン", "tap はじまりの洞窟", "tap 決定"));
     }
 }

@@ -111,6 +111,7 @@ public partial class DungeonManager : MonoBehaviour
 
     GoogleMobileAds.Api.InterstitialAd interstitial;
     int turnCounter;
+    bool isFallen; // 落とし穴に落ちた（ターンの終わりに次の階へ）
 
     void Awake()
     {

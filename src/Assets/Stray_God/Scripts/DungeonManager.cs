@@ -10,7 +10,6 @@ using System;
 
 using GoogleMobileAds.Api;
 
-
 public partial class DungeonManager : MonoBehaviour
 {
     private void UpdatePlayerSight(Vector2 position)

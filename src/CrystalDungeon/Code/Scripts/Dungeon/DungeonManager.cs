@@ -379,6 +379,14 @@ public partial class DungeonManager : MonoBehaviour
         turnMoveQueue.Clear();
         turnMoveQueue2.Clear();
 
+        // 落とし穴に落ちたなら次の階へ
+        if (isFallen)
+        {
+            isFallen = false;
+            GoToNextFloor();
+            return;
+        }
+
         // 死んだ敵をリストから除去する。
         enemies = enemies.FindAll(enemy => enemy.IsAlive());
 
@@ -439,6 +447,7 @@ public partial class DungeonManager : MonoBehaviour
             if (player.IsDead())
             {
                 dungeonUIManager.Message(player.GetName() + "は死んでしまった！");
+                RenderStatus();
                 ShowRebirthPopup(FinishTurn);
                 return;
             }

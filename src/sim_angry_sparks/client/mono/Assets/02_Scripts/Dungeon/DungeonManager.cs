@@ -565,8 +565,8 @@ public partial class DungeonManager : MonoBehaviour {
 			}, result);
 		} else if(effectData.effect_type == Const.ItemEffectType.Pitfall) {
 			StartCoroutine(CPitfall(actor, () => {
+				isFallen = true;
 				callback.Invoke();
-				GoToNextFloor();
 			}));
 		} else if(effectData.effect_type == Const.ItemEffectType.Replace) {
 			Vector2 buffer = actor.GetPosition();
