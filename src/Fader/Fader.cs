@@ -42,6 +42,7 @@ public class Fader : MonoBehaviour
 
     public void FadeOut(UnityAction action)
     {
+        gameObject.SetActive(true);
         title.text = "";
         animator.SetTrigger("FadeOut");
         currentStatus = Status.FadeOutStart;
@@ -50,6 +51,7 @@ public class Fader : MonoBehaviour
 
     public void FadeOut(int currentFloorNum, UnityAction action)
     {
+        gameObject.SetActive(true);
         title.text = DungeonGlobal.GetDungeonName() + "\n地下" + currentFloorNum + "階";
         animator.SetTrigger("FadeOut");
         currentStatus = Status.FadeOutStart;
@@ -64,6 +66,7 @@ public class Fader : MonoBehaviour
     public void fadeOutImmediate()
     {
         gameObject.SetActive(true);
+        currentStatus = Status.FadeOutComplete;
     }
 
     void Update()

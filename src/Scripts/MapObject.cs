@@ -99,9 +99,11 @@ public class MapObject
     public void ChangeStatusEffectSprite()
     {
         var statusEffectList = GetStatusEffectList();
+        var spriteNum = currentEffectSpriteNum;
 
         foreach (var statusEffect in statusEffectList)
         {
+            currentEffectSpriteNum = spriteNum;
             InitStatusEffectImage();
             ChangeStatusEffectSprite(statusEffect.effectType);
         }

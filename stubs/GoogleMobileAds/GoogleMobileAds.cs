@@ -67,6 +67,9 @@ namespace GoogleMobileAds.Api
             place = "(" + x + ", " + y + ")";
         }
 
+        // Nobody closes a banner here: the stand-in never raises it.
+        public event EventHandler<EventArgs> OnAdClosed;
+
         // The banners loaded and not yet destroyed, in the order they appeared.
         public static IReadOnlyList<BannerView> OnScreen => onScreen;
 
@@ -89,9 +92,12 @@ namespace GoogleMobileAds.Api
         {
         }
 
+        // Set only by a test's own call: no connection to the ad network, so no interstitial loads.
+        internal static bool TestNoNetwork;
+
         public event EventHandler<EventArgs> OnAdClosed;
 
-        public void LoadAd(AdRequest request) => loaded = true;
+        public void LoadAd(AdRequest request) => loaded = !TestNoNetwork;
 
         public bool IsLoaded() => loaded;
 

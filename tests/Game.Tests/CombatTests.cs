@@ -249,7 +249,15 @@ public class CombatTests
         Assert.IsType<StrategyPlayerSearch>(kobold.strategy);
         Vector2 step = kobold.GetNextPositionBySearch(Map, hero.GetPosition(), hero, Enemies);
         Assert.True(Mathf.Max(Mathf.Abs(kobold.GetX() + step.x - hero.GetX()), Mathf.Abs(kobold.GetY() + step.y - hero.GetY())) < Distance(kobold));
+        // 見えなくなれば、勇者が今どこにいても最後に見た位置へまっすぐ向かう
+        Vector2 seen = hero.GetPosition(), back = (seen - kobold.GetPosition()) / 2;
         kobold.UpdateSight(new List<MapParts>());
+        foreach (Vector2 side in new[] { new Vector2(-back.y, back.x), new Vector2(back.y, -back.x) })
+        {
+            hero.SetPosition(kobold.GetPosition() + side * 5);
+            Assert.Equal(back, (Vector2)kobold.GetNextPositionBySearch(Map, seen, hero, Enemies));
+        }
+        hero.SetPosition(seen);
         Call("UpdateEnemyStrategy", kobold, false);
         Assert.IsType<StrategyFloorSearch>(kobold.strategy);
         kobold.SetStatusEffect(Const.ItemEffectType.Dark, 5);

@@ -45,6 +45,9 @@ public class DungeonTests
     public void EnteringBuildsTheFirstFloor()
     {
         GameFixture.Restart();
+        DungeonGlobal.elapseTurn(); // 前のゲームの記録は持ち越さない
+        DungeonGlobal.elapseTime(1000);
+        DungeonGlobal.AddDefeatedEnemy(1);
         Play("tap TAP TO START", "tap ダンジョン", "tap 試練の回廊");
         var brought = new Item(102, false);
         GlobalData.posessionItemList.Add(brought);
@@ -61,6 +64,9 @@ public class DungeonTests
         Assert.Contains("地下1階", screen);
         Assert.StartsWith("== Dungeon == BGM bgm", screen);
         Assert.Contains("@", screen.Substring(screen.IndexOf("地下1階")));
+        Assert.Equal(0, DungeonGlobal.elapsedTurn);
+        Assert.Equal(0, DungeonGlobal.defeatedEnemyNum);
+        Assert.True(DungeonGlobal.elapsedTime < 100);
     }
 
     [Fact]
@@ -105,6 +111,14 @@ public class DungeonTests
         Assert.NotEqual(stairs, next);
         hero.SetPosition(next);
         Assert.Contains("地下3階", Play("tap 足元", "tap はい"));
+        // 広告が読み込めない (通信できない) ときは広告なしで6階へ
+        hero.GetPlayerStatus().floor_num = 5;
+        DungeonMap fifth = Map;
+        hero.SetPosition(Cells().First(p => Map.GetOrnamentType(p) == Const.OrnamentType.DownStairs));
+        GoogleMobileAds.Api.InterstitialAd.TestNoNetwork = true;
+        try { Play("tap 足元", "tap はい", "wait 5"); } finally { GoogleMobileAds.Api.InterstitialAd.TestNoNetwork = false; }
+        Assert.NotSame(fifth, Map);
+        Assert.Contains("地下6階", Host.Run("show"));
     }
 
     [Fact]

@@ -82,7 +82,7 @@ public class ItemTests
     [Fact]
     public void StaffHitsTheFirstEnemyAndBreaksWhenEmpty()
     {
-        List<Item> staffs = Enter("はじまりの洞窟", 702, 701);
+        List<Item> staffs = Enter("はじまりの洞窟", 702, 701, 708);
         Place(2, 2);
         GlobalData.IsInitStaff = true;
         Assert.Contains("杖について", Use(staffs[0], "振る"));
@@ -95,6 +95,20 @@ public class ItemTests
         RemoveEnemies();
         Use(staffs[1], "振る");
         Assert.Equal(0, staffs[1].GetAmount());
+        Assert.False(Get<bool>("isUpdate"));
+
+        // 分裂の杖: 周りに空きがなければ分裂しないが、ターンは終わる
+        Enemy boxed = Place(1);
+        foreach (Vector2 around in Utility.GetAroundPositions(boxed.GetPosition()).FindAll(v => Map.IsSpace(v) && !Utility.ExistsCharacter(v, Hero, Enemies)))
+        {
+            var neighbour = new Enemy(1);
+            neighbour.SetPosition(around);
+            Call("GenerateEnemy", neighbour, false, false, true, true);
+        }
+        Enemies.ForEach(v => v.SetFreeze(true));
+        int count = Enemies.Count;
+        Use(staffs[2], "振る");
+        Assert.Equal(count, Enemies.Count);
         Assert.False(Get<bool>("isUpdate"));
     }
 

@@ -91,6 +91,9 @@ public static class DungeonGlobal
 	public static void Init()
 	{
 		difficultyType = GlobalData.selectedDifficultyType;
+		elapsedTime = 0.0f;
+		elapsedTurn = 0;
+		defeatedEnemyNum = 0;
 		currentHierarchyNum = 0;
 		judgedlist = new List<int>();
 		nicknamelist = new Dictionary<int, string>();

@@ -374,6 +374,7 @@ public class ResultManager : MonoBehaviour
 
     void Capture()
     {
+        File.Delete(Application.persistentDataPath + @"/" + ssImageName);
         ScreenCapture.CaptureScreenshot(ssImageName);
         StartCoroutine(CWaitAndShare());
     }

@@ -119,9 +119,9 @@ public partial class DungeonManager : MonoBehaviour
         MyDebug.LogError(d);
         MyDebug.LogError(Utility.GetContentsAspectRatio());
         RectTransform directionRect = (RectTransform)directionContainerLayout.transform;
-        directionRect.localScale = (Vector2)directionRect.localScale * new Vector2(d, d);
+        directionRect.localScale = Vector3.Scale(directionRect.localScale, new Vector3(d, d, 1));
         RectTransform commandRect = (RectTransform)commandContainerLayout.transform;
-        commandRect.localScale = (Vector2)commandRect.localScale * new Vector2(d, d);
+        commandRect.localScale = Vector3.Scale(commandRect.localScale, new Vector3(d, d, 1));
 
         Generator.SetMapObjectContainer(mapObjectsContainer.transform);
     }

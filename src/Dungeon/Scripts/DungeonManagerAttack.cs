@@ -26,7 +26,7 @@ public partial class DungeonManager
             Generator.RemoveOrnament(dungeonMap.GetMapParts(player.GetPosition()));
         }
         StartCoroutine(CShotAttack(actor, direction, itemImage, 10, false, delegate (Character attackedTarget, MapParts attackedTargetMapParts) {
-            Destroy(itemImage);
+            Destroy(itemImage.gameObject);
             player.RemoveItem(item);
             if (attackedTarget != null && attackedTarget.IsThrowAimedSelf()) {
                 UseStaff(item, actor, attackedTarget, delegate () {

@@ -301,6 +301,10 @@ public class Enemy : Character
                 safePositions.Add(around);
             }
         }
+        if (safePositions.Count == 0)
+        {
+            return new Vector2(0, 0);
+        }
         return safePositions[UnityEngine.Random.Range(0, safePositions.Count)];
     }
     public void Walk(DungeonMap dungeonMap)

@@ -28,11 +28,11 @@ public class StrategyEscape : Strategy
 
         MyDebug.Log("ジャンクションの座標 : " + junction.GetPosition());
         var currentVectorMap = enemyMap.GetVectorMap(this.junction);
-        if (player.GetPosition() == enemy.GetPosition() + currentVectorMap.direction &&
+        if (currentVectorMap != null && player.GetPosition() == enemy.GetPosition() + currentVectorMap.direction &&
             !enemyMap.GetMapAggregate().IsDeadEnd())
         {
             // 行き止まりでない場合は、方向を変える
-            this.junction = this.junction.GetMapAggregate().GetAnotherJunction(this.junction);
+            this.junction = enemyMap.GetMapAggregate().GetAnotherJunction(this.junction);
             currentVectorMap = enemyMap.GetVectorMap(this.junction);
         }
 

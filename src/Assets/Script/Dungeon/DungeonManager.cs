@@ -601,9 +601,6 @@ public partial class DungeonManager : MonoBehaviour {
 
 	private void Attack() {
 		Vector2 direction = Utility.GetDirection(player.GetDirectionType());
-		if (player.IsConfuse()) {
-			direction = Utility.GetDirection(SetRandomDirection());
-		}
 		if (dungeonUIManager.IsOpenedItemList()) {
 			dungeonUIManager.CloseItemList();
 			return;
@@ -613,6 +610,9 @@ public partial class DungeonManager : MonoBehaviour {
 		}
 		if (player.IsDead()) {
 			return;
+		}
+		if (player.IsConfuse()) {
+			direction = Utility.GetDirection(SetRandomDirection());
 		}
 		if (dungeonMap.IsGoal(player.GetPosition() + direction)) {
 			isUpdate = true;

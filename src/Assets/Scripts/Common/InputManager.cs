@@ -23,7 +23,7 @@ public class InputManager : MonoBehaviour {
 
             if (touch.phase == TouchPhase.Began) {
                 inputState = InputState.Down;
-            } else if (touch.phase == TouchPhase.Ended) {
+            } else if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) {
                 inputState = InputState.Up;
             } else {
                 if (inputState == InputState.Down) {

@@ -1042,8 +1042,8 @@ public class DungeonMapGenerator
         float unit = 0.2f;
 
         RefRect retVal = new RefRect();
-        float width = (Random.Range(floorSizeMin, floorSizeMax) + 2) * unit;
-        float height = (Random.Range(floorSizeMin, floorSizeMax) + 2) * unit;
+        float width = (Random.Range(floorSizeMin, floorSizeMax + 1) + 2) * unit;
+        float height = (Random.Range(floorSizeMin, floorSizeMax + 1) + 2) * unit;
 
         retVal.x = vertex.x - width / 2;
         retVal.y = vertex.y - height / 2;

@@ -22,6 +22,7 @@ public class ConfigWindow : MonoBehaviour
         // コールバックメソッドの登録と、BGMスライダーのリスナー登録
         popup.AddCloseListener(callback);
         popup.AddCloseListener(SaveBGMVolume);
+        this.bgmSlider.onValueChanged.RemoveAllListeners();
         this.bgmSlider.onValueChanged.AddListener((num)=> {
             SettingBGMVolume(num);
         });

@@ -911,6 +911,7 @@ public partial class DungeonManager : MonoBehaviour
     /// </summary>
     public IEnumerator CShowInterstitialAd(InterstitialAd interstitialAd)
     {
+        float waitTime = 0.0f;
         while (true)
         {
             if (interstitialAd.IsLoaded())
@@ -918,6 +919,14 @@ public partial class DungeonManager : MonoBehaviour
                 break;
             }
 
+            // 読み込めない（通信できない等）ときは広告を出さずに次の階へ
+            if (waitTime >= 3.0f)
+            {
+                _afterFadeOut();
+                yield break;
+            }
+
+            waitTime += Time.deltaTime;
             yield return new WaitForEndOfFrame();
         }
 

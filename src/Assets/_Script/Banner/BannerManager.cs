@@ -82,6 +82,7 @@ public static class BannerManager {
             AdRequest request = new AdRequest.Builder().Build();
             MyDebug.Log( "before banner load.");
             bannerView.LoadAd (request);
+            bannerView.OnAdClosed += onAdClosed;
             MyDebug.Log("after banner load.");
             GlobalData.AddBanner(bannerView);
         }

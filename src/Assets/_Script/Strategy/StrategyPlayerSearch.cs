@@ -59,7 +59,7 @@ public class StrategyPlayerSearch : Strategy {
             }
             return Utility.IsReachable(dungeonMap, enemy.GetPosition(), destination);
         });
-        return Vector2Int.RoundToInt( GetNearestPlayerPosition(directionList, enemy, player) );
+        return Vector2Int.RoundToInt( GetNearestPlayerPosition(directionList, enemy, playerPositionTmp) );
     }
 
     // 現在居るマップパーツから最も近いジャンクションを取得する。
@@ -79,7 +79,7 @@ public class StrategyPlayerSearch : Strategy {
         return approachList[ Random.Range( 0, approachList.Count ) ];
     }
 
-    private Vector2 GetNearestPlayerPosition( List<Vector2> directionList, Enemy enemy, Player player ) {
+    private Vector2 GetNearestPlayerPosition( List<Vector2> directionList, Enemy enemy, Vector2 playerPosition ) {
         Vector2 nextDirection = Vector2.zero;
         foreach (Vector2 direction in directionList) {
             int tenativeX = enemy.GetX() + (int)direction.x;
@@ -87,8 +87,8 @@ public class StrategyPlayerSearch : Strategy {
             Vector2 tentativeNextPosition = new Vector2(tenativeX, tenativeY);
             Vector2 applyNextDirectionPosition = new Vector2( enemy.GetX() + nextDirection.x, enemy.GetY() + nextDirection.y );
             // 候補の位置の方がプレイヤーに近いか同じ距離なら、その方角を採用する。
-            if ((player.GetPosition() - tentativeNextPosition).magnitude <= 
-                (player.GetPosition() - applyNextDirectionPosition).magnitude) {
+            if ((playerPosition - tentativeNextPosition).magnitude <= 
+                (playerPosition - applyNextDirectionPosition).magnitude) {
                 nextDirection = direction;
             }
         }

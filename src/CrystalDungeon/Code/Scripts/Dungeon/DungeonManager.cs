@@ -273,14 +273,14 @@ public partial class DungeonManager : MonoBehaviour
             }
         }
 
+        // 攻撃しない敵の移動
+        ProcessTurn2();
+
         // ターン処理2から入る移動はUIを表示する敵の移動
         if (turnMoveQueue2.Count >= 1)
         {
             UpdateView();
         }
-
-        // 攻撃しない敵の移動
-        ProcessTurn2();
 
         // 敵の移動
         foreach (TurnMove turnMove in turnMoveQueue2)

@@ -186,6 +186,8 @@ public partial class DungeonManager : MonoBehaviour {
 				StartCoroutine(CMove(duplicateEnemy, target.GetPosition(), emptyPosition, () => {
 					callback.Invoke();
 				}));
+			} else {
+				callback.Invoke();
 			}
 		} else if(effectData.effect_type == Const.ItemEffectType.Warp) {
 			StartCoroutine(CWarp(target, () => {
