@@ -99,7 +99,7 @@ public class ItemTests
 
         // 分裂の杖: 周りに空きがなければ分裂しないが、ターンは終わる
         Enemy boxed = Place(1);
-        foreach (Vector2 around in Utility.GetAroundPositions(boxed.GetPosition()).FindAll(v => Map.IsSpace(v) && !Utility.ExistsCharacter(v, Hero, Enemies)))
+        for (Vector2 around; (around = Utility.GetRandomAroundPosition(boxed.GetPosition(), true, Map, Hero, Enemies)) != Vector2.zero;)
         {
             var neighbour = new Enemy(1);
             neighbour.SetPosition(around);
