@@ -41,7 +41,7 @@ public partial class DungeonManager : MonoBehaviour
     Queue<ITurn> turnQueue = new Queue<ITurn>();
     Queue<ITurn> turnPlayerQueue = new Queue<ITurn>();
     Queue<TurnMove> turnMoveQueue = new Queue<TurnMove>();
-    Queue<TurnMove> turnMoveQueue2 = new Queue<TurnMove>();
+    Queue<TurnMove> turnMoveAfterAttackQueue = new Queue<TurnMove>();
     ControllerState controllerState;
     PressedButtonManager pressedButtonManager;
 
@@ -231,7 +231,7 @@ public partial class DungeonManager : MonoBehaviour
         turnQueue = new Queue<ITurn>();
         turnPlayerQueue = new Queue<ITurn>();
         turnMoveQueue = new Queue<TurnMove>();
-        turnMoveQueue2 = new Queue<TurnMove>();
+        turnMoveAfterAttackQueue = new Queue<TurnMove>();
         view = new Image[12, 10];
 
         dungeonMapGenerator = new DungeonMapGenerator();

@@ -11,7 +11,7 @@ public partial class DungeonManager : MonoBehaviour {
 		turnQueue.Clear();
 		turnPlayerQueue.Clear();
 		turnMoveQueue.Clear();
-		turnMoveQueue2.Clear();
+		turnMoveAfterAttackQueue.Clear();
 		mapObjectsContainer.transform.DetachChildren();
 		SaveDataDungeon saveDataDungeon = saveData.saveDataDungeon;
 		SaveDataDungeonMap saveDataDungeonMap = saveData.saveDataDungeonMap;
@@ -532,7 +532,7 @@ public partial class DungeonManager : MonoBehaviour {
 		turnQueue.Clear();
 		turnPlayerQueue.Clear();
 		turnMoveQueue.Clear();
-		turnMoveQueue2.Clear();
+		turnMoveAfterAttackQueue.Clear();
 		mapObjectsContainer.transform.DetachChildren();
 		isUpdate = false;
 		HierarchyDungeonData hierarchyDungeonData = DungeonGlobal.GetHierarchyDungeonData(player.GetCurrentFloorNum());

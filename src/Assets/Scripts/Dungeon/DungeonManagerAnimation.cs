@@ -205,7 +205,7 @@ public partial class DungeonManager : MonoBehaviour {
     /// <summary>
     /// 爆発時の攻撃
     /// </summary>
-    private void AttackByExplosion2(Character actor, Character target, int damage, bool isNoExperience, Turn turn) {
+    private void AttackByExplosionDamage(Character actor, Character target, int damage, bool isNoExperience, Turn turn) {
         // 攻撃する必要が無いのなら無視
         if(target.IsDead()) {
             turn.Finish();

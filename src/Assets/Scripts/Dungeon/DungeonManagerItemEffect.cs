@@ -528,7 +528,7 @@ public partial class DungeonManager : MonoBehaviour {
 				if(actor.IsAttackable(player.GetPosition()) && !player.IsExplosionResistance()) {
 					targets.Add(player);
 				}
-				targets.ForEach(v => InterruptCurrentTurn(new Turn(AttackByExplosion2, actor, v, effectData.effect_amount, true), turnQueue));
+				targets.ForEach(v => InterruptCurrentTurn(new Turn(AttackByExplosionDamage, actor, v, effectData.effect_amount, true), turnQueue));
 				callback.Invoke();
 			});
 		} else if(effectData.effect_type == Const.ItemEffectType.Death) {

@@ -155,7 +155,7 @@ public partial class DungeonManager : MonoBehaviour
                     {
                         if (player.isAttacked || isEnemyAttacked)
                         {
-                            MyDebug.Log("ProcessTurn2で処理する");
+                            MyDebug.Log("ProcessTurnEnemyAfterAttackで処理する");
                         }
                         else
                         {
@@ -210,7 +210,7 @@ public partial class DungeonManager : MonoBehaviour
     /// <summary>
     /// ターンが演出を待つコルーチン。
     /// </summary>
-    private IEnumerator IProcessTurn()
+    private IEnumerator CProcessTurn()
     {
         // プレイヤーターン
         while (true)
@@ -274,21 +274,21 @@ public partial class DungeonManager : MonoBehaviour
         }
 
         // 攻撃しない敵の移動
-        ProcessTurn2();
+        ProcessTurnEnemyAfterAttack();
 
-        // ターン処理2から入る移動はUIを表示する敵の移動
-        if (turnMoveQueue2.Count >= 1)
+        // 攻撃後の敵ターン処理から入る移動はUIを表示する敵の移動
+        if (turnMoveAfterAttackQueue.Count >= 1)
         {
             UpdateView();
         }
 
         // 敵の移動
-        foreach (TurnMove turnMove in turnMoveQueue2)
+        foreach (TurnMove turnMove in turnMoveAfterAttackQueue)
         {
             turnMove.Process();
         }
 
-        foreach (TurnMove turnMove in turnMoveQueue2)
+        foreach (TurnMove turnMove in turnMoveAfterAttackQueue)
         {
             while (!turnMove.IsFinish())
             {
@@ -299,7 +299,7 @@ public partial class DungeonManager : MonoBehaviour
         TurnEnd();
     }
 
-    private void ProcessTurn2()
+    private void ProcessTurnEnemyAfterAttack()
     {
         // プレイヤーが死んでいるなら
         if (player.IsDead())
@@ -345,7 +345,7 @@ public partial class DungeonManager : MonoBehaviour
                     // カメラビュー内なら
                     if (IsContainView((Vector2)nextPosition + enemy.GetPosition()))
                     {
-                        turnMoveQueue2.Enqueue(new TurnMove(MoveCharacter, enemy, enemy.GetPosition(), (Vector2)nextPosition + enemy.GetPosition()));
+                        turnMoveAfterAttackQueue.Enqueue(new TurnMove(MoveCharacter, enemy, enemy.GetPosition(), (Vector2)nextPosition + enemy.GetPosition()));
                     }
                     enemy.Walk(nextPosition);
                 }
@@ -377,7 +377,7 @@ public partial class DungeonManager : MonoBehaviour
         turnQueue.Clear();
         turnPlayerQueue.Clear();
         turnMoveQueue.Clear();
-        turnMoveQueue2.Clear();
+        turnMoveAfterAttackQueue.Clear();
 
         // 落とし穴に落ちたなら次の階へ
         if (isFallen)

@@ -265,7 +265,7 @@ public partial class DungeonManager : MonoBehaviour
 
     private int SetHungryState()
     {
-        int sec = 0;
+        int messageIntervalMillisecond = 0;
 
         if (this.player.IsStarving())
         {
@@ -274,34 +274,34 @@ public partial class DungeonManager : MonoBehaviour
         {
             this.player.hungryState = Player.HungryState.NoticedThird3;
             dungeonUIManager.Message("死んでしまう…！");
-            sec = 700;
+            messageIntervalMillisecond = 700;
         }
         else if (this.player.IsThird2NoticeHungry())
         {
             this.player.hungryState = Player.HungryState.NoticedThird2;
             dungeonUIManager.Message("早く何か食べないと…！");
-            sec = 700;
+            messageIntervalMillisecond = 700;
         }
         else if (this.player.IsThird1NoticeHungry())
         {
             this.player.hungryState = Player.HungryState.NoticedThird1;
             dungeonUIManager.Message("お腹が空きすぎて死にそう…！");
-            sec = 700;
+            messageIntervalMillisecond = 700;
         }
         else if (this.player.IsSecondNoticeHungry())
         {
             this.player.hungryState = Player.HungryState.NoticedSecond;
             dungeonUIManager.Message("ものすごくお腹が空いてきた…");
-            sec = 700;
+            messageIntervalMillisecond = 700;
         }
         else if (this.player.IsFirstNoticeHungry())
         {
             this.player.hungryState = Player.HungryState.NoticedFirst;
             dungeonUIManager.Message("お腹が空いてきた…");
-            sec = 700;
+            messageIntervalMillisecond = 700;
         }
 
-        return sec;
+        return messageIntervalMillisecond;
     }
 
     private void AddActiveCount()
@@ -346,7 +346,7 @@ public partial class DungeonManager : MonoBehaviour
     {
         if (interstitial == null)
         {
-            _afterFadeOut();
+            InitNextFloor();
         }
         else
         {
@@ -354,14 +354,14 @@ public partial class DungeonManager : MonoBehaviour
             {
                 GlobalData.SoundManager.ContinueBGM();
 
-                _afterFadeOut();
+                InitNextFloor();
             };
             ShowInterstitialAd(interstitial);
             this.interstitial = null;
         }
     }
 
-    private void _afterFadeOut()
+    private void InitNextFloor()
     {
         this.activeCharacterList.Clear();
         foreach (TurnMove turnMove in turnMoveQueue)
@@ -372,7 +372,7 @@ public partial class DungeonManager : MonoBehaviour
         {
             turn.Finish();
         }
-        foreach (TurnMove turnMove in this.turnMoveQueue2)
+        foreach (TurnMove turnMove in this.turnMoveAfterAttackQueue)
         {
             turnMove.Finish();
         }
@@ -922,7 +922,7 @@ public partial class DungeonManager : MonoBehaviour
             // 読み込めない（通信できない等）ときは広告を出さずに次の階へ
             if (waitTime >= 3.0f)
             {
-                _afterFadeOut();
+                InitNextFloor();
                 yield break;
             }
 
@@ -1002,6 +1002,6 @@ public partial class DungeonManager : MonoBehaviour
             }
         }
 
-        this.StartCoroutine(this.IProcessTurn());
+        this.StartCoroutine(this.CProcessTurn());
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 public class Turn : ITurn
 {
     System.Action<Character, Character, Turn> action;
-    System.Action<Character, Character, int, bool, Turn> action2;
+    System.Action<Character, Character, int, bool, Turn> actionDamage;
     System.Action<Item, Character, Character, Turn> actionItem;
     Character actor;
     Character target;
@@ -20,9 +20,9 @@ public class Turn : ITurn
         this.target = target;
     }
 
-    public Turn(System.Action<Character, Character, int, bool, Turn> action2, Character actor, Character target, int damage, bool isNoExperience = false)
+    public Turn(System.Action<Character, Character, int, bool, Turn> actionDamage, Character actor, Character target, int damage, bool isNoExperience = false)
     {
-        this.action2 = action2;
+        this.actionDamage = actionDamage;
         this.actor = actor;
         this.target = target;
         this.damage = damage;
@@ -43,9 +43,9 @@ public class Turn : ITurn
         {
             action(actor, target, this);
         }
-        else if(action2 != null)
+        else if(actionDamage != null)
         {
-            action2(actor, target, damage, isNoExperience, this);
+            actionDamage(actor, target, damage, isNoExperience, this);
         }
         else if (actionItem != null)
         {
