@@ -763,9 +763,9 @@ public partial class DungeonManager : MonoBehaviour {
         // 目的地に矢を進める
         Vector2 delta = direction / 2.5f * 154.28f;
         // 当たったキャラクター
-        var attackedTarget = (Character)(null);
+        Character attackedTarget = null;
         // 当たった地形
-        var attackedTargetMapParts = (MapParts)(null);
+        MapParts attackedTargetMapParts = null;
         while(true) {
             // 1frameごとに徐々に移動する
             rectTransform.anchoredPosition += delta;
@@ -845,7 +845,7 @@ public partial class DungeonManager : MonoBehaviour {
 
 		var targetImage = target.GetImage();
 		var targetRect = targetImage.GetComponent<RectTransform>();
-		var maskTile = (GameObject.Instantiate(Resources.Load<Image>("Prefabs/PitfallMask")));
+		var maskTile = GameObject.Instantiate(Resources.Load<Image>("Prefabs/PitfallMask"));
         // 親を設定してImageのマスクで落ちるような処理を行う
         maskTile.transform.SetParent(mapObjectsContainer.transform);
         maskTile.GetComponent<RectTransform>().anchoredPosition = targetRect.anchoredPosition + new Vector2(0, 124.28f);

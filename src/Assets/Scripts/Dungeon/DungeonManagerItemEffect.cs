@@ -239,7 +239,7 @@ public partial class DungeonManager : MonoBehaviour {
 			}
 		} else if(effectData.effect_type == Const.ItemEffectType.PoisonDamage) {
 			if(target.characterType == Const.CharacterType.Player) {
-				SetDamage(new CDamageAction(CCharacterAttack), actor, target, () => {
+				SetDamage(CCharacterAttack, actor, target, () => {
 					callback.Invoke();
 				}, actor.Attack(target, 5, true));
 			}

@@ -137,8 +137,6 @@ public partial class DungeonManager : MonoBehaviour
         {
             MapParts mapParts = this.dungeonMap.GetMapParts(this.player.GetPosition());
 
-            mapParts.GetOrnamentType();
-
             switch (mapParts.GetOrnamentType())
             {
                 case Const.OrnamentType.Item:
@@ -464,7 +462,7 @@ public partial class DungeonManager : MonoBehaviour
                 }
             }
 
-            enemy.SetPosition((int)mapParts.x, (int)mapParts.y);
+            enemy.SetPosition(mapParts.x, mapParts.y);
         }
 
         if(enemy.IsTransformItem() && !isNoTransform)
@@ -546,14 +544,12 @@ public partial class DungeonManager : MonoBehaviour
         RectTransform r = player.GetImage().GetComponent<RectTransform>();
         r.sizeDelta = new Vector2(154.28f, 154.28f);
 
-        Vector2 v = Utility.GetRawPosition(5, -6, true);
-        r.anchoredPosition = v;
+        r.anchoredPosition = Utility.GetRawPosition(5, -6, true);
     }
 
     private void UpdatePosition(MapObject mapObject)
     {
-        Vector2 v = GetViewPosition(mapObject.GetPosition());
-        mapObject.GetImage().GetComponent<RectTransform>().anchoredPosition = Utility.GetRawPosition(v, false);
+        mapObject.GetImage().GetComponent<RectTransform>().anchoredPosition = Utility.GetRawPosition(GetViewPosition(mapObject.GetPosition()), false);
     }
 
     private void UpdateOrnamentPosition(MapParts mapParts)
@@ -688,9 +684,7 @@ public partial class DungeonManager : MonoBehaviour
     {
         foreach (Enemy e in enemies)
         {
-            Vector2 v = this.GetViewPosition(e.GetPosition());
-
-            e.GetImage().GetComponent<RectTransform>().anchoredPosition = Utility.GetRawPosition(v, true);
+            e.GetImage().GetComponent<RectTransform>().anchoredPosition = Utility.GetRawPosition(this.GetViewPosition(e.GetPosition()), true);
 
             if (this.dungeonMap.IsSightEnemy() || this.dungeonMap.IsSightMap() || this.dungeonMap.InPlayerSignt(player.GetPosition(), e.GetPosition()))
             {
@@ -809,15 +803,9 @@ public partial class DungeonManager : MonoBehaviour
 
         this.StartCoroutine(CWaitForTurn(0.5f, () =>
         {
-            InterruptCurrentTurn(new TurnWait((time, turnWait) =>
-            {
-                WaitForTurn(time, turnWait);
-            }, 1), targetQueue);
+            InterruptCurrentTurn(new TurnWait(WaitForTurn, 1), targetQueue);
 
-            InterruptCurrentTurn(new TurnTrap((_trap, _player, _turnTrap, _isForce) =>
-            {
-                ActionTrap(_trap, _player, _turnTrap, _isForce);
-            }, trap, player, isForce), targetQueue);
+            InterruptCurrentTurn(new TurnTrap(ActionTrap, trap, player, isForce), targetQueue);
 
             if (this.IsTutorialTrap())
             {
@@ -944,15 +932,9 @@ public partial class DungeonManager : MonoBehaviour
         {
             List<Vector2> attackablePositions = player.GetAttackPositionList();
 
-            this.turnPlayerQueue.Enqueue(new TurnAttackMotion((_player, _direction, _turnAttackMotion) =>
-            {
-                ShowAttackMotion(_player, _direction, _turnAttackMotion);
-            }, this.player, this.player.GetDirection()));
+            this.turnPlayerQueue.Enqueue(new TurnAttackMotion(ShowAttackMotion, this.player, this.player.GetDirection()));
 
-            this.turnPlayerQueue.Enqueue(new TurnEffect((_player, _effectType, _attackablePositions, _turnEffect, _effectColor) =>
-            {
-                ShowEffect(_player, _effectType, _attackablePositions, _turnEffect, _effectColor);
-            }, this.player, this.player.GetEffectType(), attackablePositions, default(Color)));
+            this.turnPlayerQueue.Enqueue(new TurnEffect(ShowEffect, this.player, this.player.GetEffectType(), attackablePositions, default(Color)));
 
             foreach (Vector2 position in attackablePositions)
             {
@@ -965,20 +947,14 @@ public partial class DungeonManager : MonoBehaviour
                         {
                             if (Utility.IsReachable(dungeonMap, player.GetPosition(), position))
                             {
-                                turnPlayerQueue.Enqueue(new Turn((_attackMapCharacter, _hitMapCharacter, _turn) =>
-                                {
-                                    AttackByNormal(_attackMapCharacter, _hitMapCharacter, _turn);
-                                }, this.player, enemy));
+                                turnPlayerQueue.Enqueue(new Turn(AttackByNormal, this.player, enemy));
 
                                 player.isAttacked = true;
                             }
                         }
                         else
                         {
-                            turnPlayerQueue.Enqueue(new Turn((_attackMapCharacter, _hitMapCharacter, _turn) =>
-                            {
-                                AttackByNormal(_attackMapCharacter, _hitMapCharacter, _turn);
-                            }, this.player, enemy));
+                            turnPlayerQueue.Enqueue(new Turn(AttackByNormal, this.player, enemy));
                             player.isAttacked = true;
                         }
 
@@ -995,10 +971,7 @@ public partial class DungeonManager : MonoBehaviour
             if (player.isAttacked == false)
             {
                 player.isAttacked = true;
-                this.turnPlayerQueue.Enqueue(new TurnWait((time, turnWait) =>
-                {
-                    WaitForTurn(time, turnWait);
-                }, 0.5f));
+                this.turnPlayerQueue.Enqueue(new TurnWait(WaitForTurn, 0.5f));
             }
         }
 

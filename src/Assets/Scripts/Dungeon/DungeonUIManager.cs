@@ -81,7 +81,7 @@ public class DungeonUIManager : MonoBehaviour {
 
     public void RenderGaugeHP(int hp, int max_hp)
     {
-        var ratio = ((float)hp) / ((float)max_hp);
+        var ratio = (float)hp / max_hp;
         imageGaugeHP.fillAmount = ratio;
 
         if(ratio <= 0.3f)
@@ -96,7 +96,7 @@ public class DungeonUIManager : MonoBehaviour {
 
     public void RenderGaugeHungry(int hungry, int max_hungry)
     {
-        var ratio = ((float)hungry) / ((float)max_hungry);
+        var ratio = (float)hungry / max_hungry;
         imageGaugeHungry.fillAmount = ratio;
 
         if (ratio <= 0.1f)
