@@ -7,8 +7,8 @@ using UnityEngine;
 public static class Utility
 {
     // 1マスの大きさと、view座標(0, 0)のマスの位置（DungeonManager.GetViewPositionByRawPosition の逆）
-    const float CellSize = 154.28f;
-    static readonly Vector2 RawOrigin = new Vector2(-231.42f, 231.42f);
+    public const float CellSize = 154.28f;
+    public static readonly Vector2 RawOrigin = new Vector2(-231.42f, 231.42f);
 
     // 基準の画面の縦横比（縦 / 横）
     const float BaseAspectRatio = 16f / 9f;

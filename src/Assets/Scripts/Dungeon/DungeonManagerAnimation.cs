@@ -266,7 +266,7 @@ public partial class DungeonManager : MonoBehaviour {
         // キャラクターが死んでいたらワープしない
         if(!character.IsDead()) {
             // x座標が154.8
-            Vector2 nextPositionDelta = 154.28f * Vector2.up * 0.8f;
+            Vector2 nextPositionDelta = Utility.CellSize * Vector2.up * 0.8f;
             // Imageのrecttransform
             RectTransform rectTransform = character.GetImage().GetComponent<RectTransform>();
             // キャラクターを下から上に持っていく
@@ -287,7 +287,7 @@ public partial class DungeonManager : MonoBehaviour {
             // キャラクターが動いているような表示を開始
             int characterMoveFrame = 6;
             // すみ付移動可能なバージョン
-            Vector2 nextPositionDelta = 154.28f * new Vector2(nextPosition.x - currentPosition.x, currentPosition.y - nextPosition.y) / characterMoveFrame;
+            Vector2 nextPositionDelta = Utility.CellSize * new Vector2(nextPosition.x - currentPosition.x, currentPosition.y - nextPosition.y) / characterMoveFrame;
             // Imageのrecttransform
             RectTransform rectTransform = character.GetImage().GetComponent<RectTransform>();
 
@@ -318,7 +318,7 @@ public partial class DungeonManager : MonoBehaviour {
     /// </summary>
     /// <returns>The move field container.</returns>
     private IEnumerator CMoveFieldContainer(Vector2 currnetPosition , Vector2 nextPosition , TurnMove turnMove) {
-        Vector2 nextPositionDelta = 154.28f * new Vector2(currnetPosition.x - nextPosition.x, nextPosition.y - currnetPosition.y) / 6f;
+        Vector2 nextPositionDelta = Utility.CellSize * new Vector2(currnetPosition.x - nextPosition.x, nextPosition.y - currnetPosition.y) / 6f;
         // 入れるDungeonAreaのRectTransform
         RectTransform dungeonRectTransform = dungeonArea.GetComponent<RectTransform>();
         RectTransform playerRectTransform = player.GetImage().GetComponent<RectTransform>();
@@ -449,7 +449,7 @@ public partial class DungeonManager : MonoBehaviour {
             // アニメーションのフレーム数を数えている
             var animationDelta = animationDeltaList[i];
             // 攻撃した方向に該当するタイルの移動
-            rectTransform.anchoredPosition = (Utility.GetRawPosition(viewPosition, true) + direction * 154.28f * animationDelta) ;
+            rectTransform.anchoredPosition = (Utility.GetRawPosition(viewPosition, true) + direction * Utility.CellSize * animationDelta) ;
             yield return new WaitForSeconds(0.03f);
         }
 
@@ -660,7 +660,7 @@ public partial class DungeonManager : MonoBehaviour {
         // 矢を表示する
         rectTransform.anchoredPosition = Utility.GetRawPosition(startViewPosition);
         // 現在座標の矢の位置をセルの中心に移動
-        rectTransform.anchoredPosition += new Vector2(0.5f, -0.5f) * 154.28f;
+        rectTransform.anchoredPosition += new Vector2(0.5f, -0.5f) * Utility.CellSize;
         // 矢の中心の座標調整
         rectTransform.pivot = new Vector2(0.5f, 0.5f);
 
@@ -673,12 +673,12 @@ public partial class DungeonManager : MonoBehaviour {
         }
 
         // 目的地に矢を進める
-        Vector2 delta = direction / 2.5f * 154.28f;
+        Vector2 delta = direction / 2.5f * Utility.CellSize;
         while(true) {
             // 1frameごとに徐々に移動する
             rectTransform.anchoredPosition += delta;
             // 0.02秒ごとに移動した座標の矢のview座標を計算
-            var afterViewPosition = GetViewPositionByRawPosition(rectTransform.anchoredPosition + new Vector2(-0.5f, 0.5f) * 154.28f + endPosition * 154.28f);
+            var afterViewPosition = GetViewPositionByRawPosition(rectTransform.anchoredPosition + new Vector2(-0.5f, 0.5f) * Utility.CellSize + endPosition * Utility.CellSize);
             // もしview座標が違ったらviewに表示する座標を変更して移動を再開する
             if(afterViewPosition != currentViewPosition) {
                 // 移動距離を更新
@@ -748,7 +748,7 @@ public partial class DungeonManager : MonoBehaviour {
         // 矢を表示する
         rectTransform.anchoredPosition = Utility.GetRawPosition(startViewPosition);
         // 現在座標の矢の位置をセルの中心に移動
-        rectTransform.anchoredPosition += new Vector2(0.5f, -0.5f) * 154.28f;
+        rectTransform.anchoredPosition += new Vector2(0.5f, -0.5f) * Utility.CellSize;
         // 矢の中心の座標調整
         rectTransform.pivot = new Vector2(0.5f, 0.5f);
 
@@ -761,7 +761,7 @@ public partial class DungeonManager : MonoBehaviour {
         }
 
         // 目的地に矢を進める
-        Vector2 delta = direction / 2.5f * 154.28f;
+        Vector2 delta = direction / 2.5f * Utility.CellSize;
         // 当たったキャラクター
         Character attackedTarget = null;
         // 当たった地形
@@ -770,7 +770,7 @@ public partial class DungeonManager : MonoBehaviour {
             // 1frameごとに徐々に移動する
             rectTransform.anchoredPosition += delta;
             // 0.02秒ごとに移動した座標の矢のview座標を計算
-            var afterViewPosition = GetViewPositionByRawPosition(rectTransform.anchoredPosition + new Vector2(-0.5f, 0.5f) * 154.28f + endPosition * 154.28f);
+            var afterViewPosition = GetViewPositionByRawPosition(rectTransform.anchoredPosition + new Vector2(-0.5f, 0.5f) * Utility.CellSize + endPosition * Utility.CellSize);
             // もしview座標が違ったらviewに表示する座標を変更して移動を再開する
             if(afterViewPosition != currentViewPosition) {
                 // 移動距離を更新
@@ -849,11 +849,11 @@ public partial class DungeonManager : MonoBehaviour {
         // 親を設定してImageのマスクで落ちるような処理を行う
         maskTile.transform.SetParent(mapObjectsContainer.transform);
         maskTile.GetComponent<RectTransform>().anchoredPosition = targetRect.anchoredPosition + new Vector2(0, 124.28f);
-        maskTile.GetComponent<RectTransform>().sizeDelta = new Vector2(154.28f, 154.28f + 154.28f);
+        maskTile.GetComponent<RectTransform>().sizeDelta = new Vector2(Utility.CellSize, Utility.CellSize + Utility.CellSize);
         targetImage.transform.SetParent(maskTile.transform);
 
 		for (var i = 0; i < 15; i++) {
-			targetRect.anchoredPosition += Vector2.down * speed * 154.28f;
+			targetRect.anchoredPosition += Vector2.down * speed * Utility.CellSize;
 			yield return new WaitForSeconds(0.02f);
 		}
 		yield return new WaitForSeconds(0.2f);
@@ -905,7 +905,7 @@ public partial class DungeonManager : MonoBehaviour {
         controllerState = ControllerState.DirectionChagne;
         //Imageをアクティブにする
         imageDirectionChange.gameObject.SetActive(true);
-        imageDirectionChange.GetComponent<RectTransform>().sizeDelta = new Vector2(154.28f * 3.0f, 154.28f * 3.0f);
+        imageDirectionChange.GetComponent<RectTransform>().sizeDelta = new Vector2(Utility.CellSize * 3.0f, Utility.CellSize * 3.0f);
         //画像の位置をプレイヤーに合わせる（ビューポジション）
         imageDirectionChange.GetComponent<RectTransform>().anchoredPosition = Utility.GetRawPosition(playerPosition);
         //方向転換に合わせてボタンの位置を整理する

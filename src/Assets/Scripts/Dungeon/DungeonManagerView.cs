@@ -542,7 +542,7 @@ public partial class DungeonManager : MonoBehaviour
         }
 
         RectTransform r = player.GetImage().GetComponent<RectTransform>();
-        r.sizeDelta = new Vector2(154.28f, 154.28f);
+        r.sizeDelta = new Vector2(Utility.CellSize, Utility.CellSize);
 
         r.anchoredPosition = Utility.GetRawPosition(5, -6, true);
     }
@@ -568,7 +568,7 @@ public partial class DungeonManager : MonoBehaviour
 
     private Vector2 GetViewPositionByRawPosition(Vector2 rawPosition)
     {
-        Vector2 floatPosition =  (rawPosition - new Vector2(-231.42f, 231.42f)) / 154.28f;
+        Vector2 floatPosition =  (rawPosition - Utility.RawOrigin) / Utility.CellSize;
 
         return new Vector2((int)floatPosition.x, (int)floatPosition.y);
     }
@@ -745,7 +745,7 @@ public partial class DungeonManager : MonoBehaviour
 
             RectTransform d = floor.GetComponentInChildren<RectTransform>();
             d.anchoredPosition = Utility.GetRawPosition(view, false) - new Vector2(77.14f, 77.14f);
-            d.sizeDelta = new Vector2(rect.width, rect.height) * 154.28f;
+            d.sizeDelta = new Vector2(rect.width, rect.height) * Utility.CellSize;
         }
     }
 
