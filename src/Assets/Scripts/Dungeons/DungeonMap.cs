@@ -332,13 +332,13 @@ public class DungeonMap {
 
     public MapParts GetConnectedJunction(MapParts targetJunction) {
 		if (targetJunction.InFloor()) {
-			return _GetConnectedJunction(mapPathList, targetJunction);
+			return GetConnectedJunction(mapPathList, targetJunction);
 		} else {
-			return _GetConnectedJunction(mapFloorList, targetJunction);
+			return GetConnectedJunction(mapFloorList, targetJunction);
 		}
     }
 
-	public MapParts _GetConnectedJunction<T>(List<T> targetMapAggregate, MapParts targetJunction) where T : MapAggregate {
+	public MapParts GetConnectedJunction<T>(List<T> targetMapAggregate, MapParts targetJunction) where T : MapAggregate {
 		foreach (var mapPath in targetMapAggregate) {
 			foreach(var mapParts in mapPath.mapPartsJunctionList) {
 				if (mapParts.Connected(targetJunction)) {
