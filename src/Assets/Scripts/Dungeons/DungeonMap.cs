@@ -339,8 +339,8 @@ public class DungeonMap {
     }
 
 	public MapParts GetConnectedJunction<T>(List<T> targetMapAggregate, MapParts targetJunction) where T : MapAggregate {
-		foreach (var mapPath in targetMapAggregate) {
-			foreach(var mapParts in mapPath.mapPartsJunctionList) {
+		foreach (var mapAggregate in targetMapAggregate) {
+			foreach(var mapParts in mapAggregate.mapPartsJunctionList) {
 				if (mapParts.Connected(targetJunction)) {
 				  return mapParts;
 				}
