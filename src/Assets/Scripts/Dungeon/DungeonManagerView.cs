@@ -740,7 +740,7 @@ public partial class DungeonManager : MonoBehaviour
 
         if (mapParts.InFloor())
         {
-            Rect rect = ((MapFloor)mapParts.GetMapAggregate()).GetPlayerSightList();
+            Rect rect = ((MapFloor)mapParts.GetMapAggregate()).GetPlayerSightRect();
             Vector2 view = this.GetViewPosition(new Vector2(rect.x + 2, rect.y + 1));
 
             RectTransform d = floor.GetComponentInChildren<RectTransform>();

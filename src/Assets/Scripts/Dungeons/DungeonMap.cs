@@ -73,7 +73,7 @@ public class DungeonMap {
             }
 
             mapFloor.SetSightList(this, mapFloorMaster.floor);
-            mapFloor.SetPlayerSightList(mapFloorMaster.floor);
+            mapFloor.SetPlayerSightRect(mapFloorMaster.floor);
 
             this.mapFloorList.Add(mapFloor);
         }
@@ -376,7 +376,7 @@ public class DungeonMap {
 
         if (playerMapParts.InFloor())
         {
-            return ((MapFloor)playerMapParts.GetMapAggregate()).GetPlayerSightList().Contains(targetPosition);
+            return ((MapFloor)playerMapParts.GetMapAggregate()).GetPlayerSightRect().Contains(targetPosition);
         }
         else
         {

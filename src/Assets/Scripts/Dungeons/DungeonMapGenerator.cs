@@ -397,7 +397,7 @@ public class DungeonMapGenerator
 
             dungeon_map_floor.UpdateVectorMap(dungeon_map);
             dungeon_map_floor.SetSightList(dungeon_map, map_floor.ToRect());
-            dungeon_map_floor.SetPlayerSightList(map_floor.ToRect());
+            dungeon_map_floor.SetPlayerSightRect(map_floor.ToRect());
         }
         dungeon_map.SetMapSize(mapSizeWidth, mapSizeHeight);
 

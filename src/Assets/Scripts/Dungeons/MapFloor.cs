@@ -9,7 +9,7 @@ public class MapFloor : MapAggregate
     public bool isMonsterHouse { get; private set; }
     public bool isMonsterHouseAnnounced { get; private set; }
     public Rect floor { get; private set; }
-    private Rect playerSightList;
+    private Rect playerSightRect;
 
 
     public MapFloor():base()
@@ -48,13 +48,13 @@ public class MapFloor : MapAggregate
     }
 
 
-    public void SetPlayerSightList(Rect floorRect)
+    public void SetPlayerSightRect(Rect floorRect)
     {
-        playerSightList = new Rect(floorRect.x - 1, floorRect.y - 1, floorRect.width + 2, floorRect.height + 2);
+        playerSightRect = new Rect(floorRect.x - 1, floorRect.y - 1, floorRect.width + 2, floorRect.height + 2);
     }
 
-    public Rect GetPlayerSightList()
+    public Rect GetPlayerSightRect()
     {
-        return playerSightList;
+        return playerSightRect;
     }
 }
