@@ -38,9 +38,9 @@ public class DungeonMapGenerator
         List<RefRect> main_rect_list = new List<RefRect>();
         List<RefRect> inner_rect_list = new List<RefRect>();
         List<RefRect> outer_rect_list = new List<RefRect>();
-        List<RefRect> inner_rect_list2 = new List<RefRect>();
-        List<RefRect> main_rect_list2 = new List<RefRect>();
-        List<RefRect> outer_rect_list2 = new List<RefRect>();
+        List<RefRect> inner_floor_list = new List<RefRect>();
+        List<RefRect> main_floor_list = new List<RefRect>();
+        List<RefRect> outer_floor_list = new List<RefRect>();
 
         int counter = 0;
 
@@ -93,9 +93,9 @@ public class DungeonMapGenerator
             main_rect_list = new List<RefRect>();
             inner_rect_list = new List<RefRect>();
             outer_rect_list = new List<RefRect>();
-            inner_rect_list2 = new List<RefRect>();
-            main_rect_list2 = new List<RefRect>();
-            outer_rect_list2 = new List<RefRect>();
+            inner_floor_list = new List<RefRect>();
+            main_floor_list = new List<RefRect>();
+            outer_floor_list = new List<RefRect>();
             //　外側の部分をランダムの角度で生成させる
 
             SetRandomPoint(main_floor_vertexes, inner_floor_vertexes, outer_floor_vertexes, notLoopFloorNum);
@@ -134,15 +134,15 @@ public class DungeonMapGenerator
             //　部屋の幾何情報から部屋情報に変換
             foreach (RefRect rect in main_rect_list)
             {
-                main_rect_list2.Add(MakeFloorByGeometicFloor(rect));
+                main_floor_list.Add(MakeFloorByGeometicFloor(rect));
             }
             foreach (RefRect rect in inner_rect_list)
             {
-                inner_rect_list2.Add(MakeFloorByGeometicFloor(rect));
+                inner_floor_list.Add(MakeFloorByGeometicFloor(rect));
             }
             foreach (RefRect rect in outer_rect_list)
             {
-                outer_rect_list2.Add(MakeFloorByGeometicFloor(rect));
+                outer_floor_list.Add(MakeFloorByGeometicFloor(rect));
             }
 
             //　例外発生
@@ -155,7 +155,7 @@ public class DungeonMapGenerator
             }
 
             //床が生成可能な範囲を決める
-            RefRect map_size_rect = GetMapFloorRect(main_rect_list2, outer_rect_list2);
+            RefRect map_size_rect = GetMapFloorRect(main_floor_list, outer_floor_list);
             if (dungeonType == Const.DungeonType.Maze)
             {
                 map_size_rect = new RefRect(0, 0, 32, 32);
@@ -170,9 +170,9 @@ public class DungeonMapGenerator
             floor_padding_height = ((mapSizeHeight - floorGeneratableRangeHeight) / 2);
 
             this.generate_status_list = new GenerateStatus[mapSizeHeight, mapSizeWidth];
-            AdjustFloorSizeToMap(main_rect_list2.Concat(inner_rect_list2.Concat(outer_rect_list2)).ToList(), map_size_rect);
+            AdjustFloorSizeToMap(main_floor_list.Concat(inner_floor_list.Concat(outer_floor_list)).ToList(), map_size_rect);
 
-            foreach (RefRect map_rect in main_rect_list2.Concat(inner_rect_list2.Concat(outer_rect_list2)))
+            foreach (RefRect map_rect in main_floor_list.Concat(inner_floor_list.Concat(outer_floor_list)))
             {
                 try
                 {
@@ -186,12 +186,12 @@ public class DungeonMapGenerator
 
             //　ルートの作成
             //　外周の部屋との距離がわからないので、配列に入れて短い順で作ってやる
-            for (int i = 0; i < outer_rect_list2.Count; i++)
+            for (int i = 0; i < outer_floor_list.Count; i++)
             {
                 try
                 {
                     int index = GetNearestVertexIndex(outer_floor_vertexes[i], main_floor_vertexes);
-                    List<Vector2> outer_route = MakePath(outer_rect_list2[i], main_rect_list2[index],false);
+                    List<Vector2> outer_route = MakePath(outer_floor_list[i], main_floor_list[index],false);
                     outer_route_list.Add(outer_route);
                 }
                 catch (System.Exception)
@@ -201,30 +201,30 @@ public class DungeonMapGenerator
             }
 
             //　主幹の部屋内で配置できる床だけを抜き出す;
-            List<RefRect> main_rect_list_cut = new List<RefRect>();
-            for (int i = 1; i < main_rect_list2.Count - 1; i++)
+            List<RefRect> main_floor_list_cut = new List<RefRect>();
+            for (int i = 1; i < main_floor_list.Count - 1; i++)
             {
-                main_rect_list_cut.Add(main_rect_list2[i]);
+                main_floor_list_cut.Add(main_floor_list[i]);
             }
-            for (int i = 0; i < inner_rect_list2.Count; i++)
+            for (int i = 0; i < inner_floor_list.Count; i++)
             {
                 //　十字部屋になる予定のルートを求める
 
                 //　主幹の部屋の側面、もしくは旗の部屋の側面
                 try
                 {
-                    int index = Random.Range(0, main_rect_list_cut.Count);
+                    int index = Random.Range(0, main_floor_list_cut.Count);
                     int index2 = -1;
                     //　7割の確率で2ルートになるように
                     if (Utility.Probability(0.7f))
                     {
-                        index2 = Random.Range(0, main_rect_list_cut.Count);
+                        index2 = Random.Range(0, main_floor_list_cut.Count);
                     }
-                    List<Vector2> wide_route = MakePath(inner_rect_list2[i], main_rect_list_cut[index],false);
+                    List<Vector2> wide_route = MakePath(inner_floor_list[i], main_floor_list_cut[index],false);
                     main_to_out_route_list.Add(wide_route);
                     if (index2 != -1 && (index2 != index))
                     {
-                        wide_route = MakePath(inner_rect_list2[i], main_rect_list_cut[index2],false);
+                        wide_route = MakePath(inner_floor_list[i], main_floor_list_cut[index2],false);
                         main_to_out_route_list.Add(wide_route);
                     }
                 }
@@ -239,7 +239,7 @@ public class DungeonMapGenerator
             {
                 try
                 {
-                    wide_route_list = GenerateGridPath(main_rect_list2);
+                    wide_route_list = GenerateGridPath(main_floor_list);
                 }
                 catch
                 {
@@ -251,16 +251,16 @@ public class DungeonMapGenerator
             }
             else
             {
-                int limit = main_rect_list2.Count;
+                int limit = main_floor_list.Count;
                 if (dungeonType == Const.DungeonType.NotLoop)
                 {
-                    limit = main_rect_list2.Count - 1;
+                    limit = main_floor_list.Count - 1;
                 }
                 for (int i = 0; i < limit; i++)
                 {
                     try
                     {
-                        List<Vector2> wide_route = MakePath(main_rect_list2[i], main_rect_list2[(i + 1) % main_rect_list2.Count], false);
+                        List<Vector2> wide_route = MakePath(main_floor_list[i], main_floor_list[(i + 1) % main_floor_list.Count], false);
                         wide_route_list.Add(wide_route);
                     }
                     catch (System.Exception)
@@ -382,7 +382,7 @@ public class DungeonMapGenerator
             }
         }
 
-        foreach (RefRect map_floor in main_rect_list2.Concat(inner_rect_list2).ToList().Concat(outer_rect_list2).ToList())
+        foreach (RefRect map_floor in main_floor_list.Concat(inner_floor_list).ToList().Concat(outer_floor_list).ToList())
         {
             MapFloor dungeon_map_floor = dungeon_map.AddFloor((int)map_floor.x, (int)map_floor.y, (int)map_floor.width, (int)map_floor.height);
             // 分岐点を作成
