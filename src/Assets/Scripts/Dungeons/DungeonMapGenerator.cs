@@ -450,7 +450,7 @@ public class DungeonMapGenerator
         routes.Add(path);
         do
         {
-            int tryCount2 = 0;
+            int moveCount = 0;
             Vector2 currentPos = GetMazeNextStartPos(isNotVisited, path, tryCount == 0);
             if (currentPos == new Vector2(-1, -1))
             {
@@ -481,8 +481,8 @@ public class DungeonMapGenerator
                     SetMazeCheck(start + Vector2.left, isNotVisited);
                     SetMazeCheck(start + Vector2.right, isNotVisited);
                 }
-                tryCount2++;
-                if (tryCount2 >= 1000)
+                moveCount++;
+                if (moveCount >= 1000)
                 {
                     MyDebug.LogError("おかしいmove");
                     break;
