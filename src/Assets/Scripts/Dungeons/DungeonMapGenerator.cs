@@ -1074,8 +1074,8 @@ public class DungeonMapGenerator
             if (!is_create_center && isCreateInner)
             {
                 is_create_center = true;
-                List<Vector2> point_list_bf = GetFigureRotatedVertexes(1, Random.Range(0.4f, 0.5f));
-                innerVertexList.Add(point_list_bf[0]);
+                List<Vector2> inner_vertexes = GetFigureRotatedVertexes(1, Random.Range(0.4f, 0.5f));
+                innerVertexList.Add(inner_vertexes[0]);
             }
             else
             {
@@ -1083,8 +1083,8 @@ public class DungeonMapGenerator
                 {
                     int randomIndex = floorIndexList[Random.Range(0, floorIndexList.Count)];
                     floorIndexList.Remove(randomIndex);
-                    Vector2 point_list_bf2 = GetFigureRotatedVertex(GetRadian(randomIndex), Random.Range(1.4f, 1.6f));
-                    outerVertexList.Add(point_list_bf2);
+                    Vector2 outer_vertex = GetFigureRotatedVertex(GetRadian(randomIndex), Random.Range(1.4f, 1.6f));
+                    outerVertexList.Add(outer_vertex);
                 }
             }
         }
