@@ -282,8 +282,7 @@ public class Enemy : Character
         if (aroundPositions.Count >= 1)
         {
             var nextPosition = aroundPositions[UnityEngine.Random.Range(0, aroundPositions.Count)];
-            var dir = Utility.GetDirection(GetPosition(), nextPosition);
-            return new Vector2(dir.x, dir.y);
+            return Utility.GetDirection(GetPosition(), nextPosition);
         }
         else
         {

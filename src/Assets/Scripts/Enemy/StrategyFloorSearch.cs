@@ -110,7 +110,7 @@ public class StrategyFloorSearch : Strategy
     {
         foreach (var e in enemies)
         {
-            if (enemy.GetPosition() + new Vector2(direction.x, direction.y) == e.GetPosition())
+            if (enemy.GetPosition() + direction == e.GetPosition())
             {
                 return true;
             }
