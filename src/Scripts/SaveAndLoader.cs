@@ -57,7 +57,7 @@ public static class SaveAndLoader
 
         string savedString = saveData.SaveToString();
 
-        BinaryUtil2.Serialize(saveFileGlobal, savedString);
+        BinaryUtil.Serialize(saveFileGlobal, savedString);
     }
 
     /// <summary>
@@ -121,7 +121,7 @@ public static class SaveAndLoader
 
         string savedString = saveData.SaveToString();
 
-        BinaryUtil2.Serialize(saveFileDungeon + index, savedString);
+        BinaryUtil.Serialize(saveFileDungeon + index, savedString);
     }
 
     /// <summary>
@@ -223,7 +223,7 @@ public static class SaveAndLoader
 
         string savedString = saveData.SaveToString();
 
-        BinaryUtil2.Serialize(saveFileEnemies + index, savedString);
+        BinaryUtil.Serialize(saveFileEnemies + index, savedString);
     }
 
 
@@ -271,7 +271,7 @@ public static class SaveAndLoader
 
         string savedString = saveData.SaveToString();
 
-        BinaryUtil2.Serialize(saveFilePlayer + index, savedString);
+        BinaryUtil.Serialize(saveFilePlayer + index, savedString);
     }
 
     /// <summary>
@@ -417,7 +417,7 @@ public static class SaveAndLoader
 
         string saveDataText = saveData.SaveToString();
 
-        BinaryUtil2.Serialize(saveFileDungeonMap + index, saveDataText);
+        BinaryUtil.Serialize(saveFileDungeonMap + index, saveDataText);
     }
 
     static List<TRES> GetMapAggregate<T, TRES>(List<T> mapAggregateList) where T : MapAggregate where TRES : SaveDataMapAggregate, new()
@@ -481,10 +481,10 @@ public static class SaveAndLoader
     /// </summary>
     public static SaveData Load(int index = 0)
     {
-        var dungeonjson = BinaryUtil2.Deserialize<string>(saveFileDungeon + index);
-        var dungeonMapjson = BinaryUtil2.Deserialize<string>(saveFileDungeonMap + index);
-        var playerjson = BinaryUtil2.Deserialize<string>(saveFilePlayer + index);
-        var enemiesjson = BinaryUtil2.Deserialize<string>(saveFileEnemies + index);
+        var dungeonjson = BinaryUtil.Deserialize<string>(saveFileDungeon + index);
+        var dungeonMapjson = BinaryUtil.Deserialize<string>(saveFileDungeonMap + index);
+        var playerjson = BinaryUtil.Deserialize<string>(saveFilePlayer + index);
+        var enemiesjson = BinaryUtil.Deserialize<string>(saveFileEnemies + index);
 
         var saveDataDungeon = JsonUtility.FromJson<SaveDataDungeon>(dungeonjson);
         var saveDataDungeonMap = JsonUtility.FromJson<SaveDataDungeonMap>(dungeonMapjson);
@@ -513,7 +513,7 @@ public static class SaveAndLoader
     /// </summary>
     public static SaveDataGlobal LoadGlobalData()
     {
-        var globaljson = BinaryUtil2.Deserialize<string>(saveFileGlobal);
+        var globaljson = BinaryUtil.Deserialize<string>(saveFileGlobal);
 
         var saveDataGlobal = JsonUtility.FromJson<SaveDataGlobal>(globaljson);
 
@@ -521,7 +521,7 @@ public static class SaveAndLoader
     }
 }
 
-public class BinaryUtil2
+public class BinaryUtil
 {
     /// <summary>
     /// オブジェクトをシリアル化してファイルに保存する
