@@ -149,7 +149,7 @@ public static class SaveAndLoader
             // FloorSearch
             if (enemy.strategy.GetType() == typeof(StrategyFloorSearch))
             {
-                StrategyFloorSearch floorSearch = (StrategyFloorSearch)(object)enemy.strategy;
+                StrategyFloorSearch floorSearch = (StrategyFloorSearch)enemy.strategy;
                 saveDataEnemy.strategyFloorSearch = new SaveDataStrategyFloorSearch();
 
                 saveDataEnemy.strategyFloorSearch.waitCounter = floorSearch.waitCounter;
@@ -166,7 +166,7 @@ public static class SaveAndLoader
             // PlayerSearch
             else if (enemy.strategy.GetType() == typeof(StrategyPlayerSearch))
             {
-                StrategyPlayerSearch playerSearch = (StrategyPlayerSearch)(object)enemy.strategy;
+                StrategyPlayerSearch playerSearch = (StrategyPlayerSearch)enemy.strategy;
                 saveDataEnemy.strategyPlayerSearch = new SaveDataStrategyPlayerSearch();
 
                 if (playerSearch.junction == null)
@@ -181,7 +181,7 @@ public static class SaveAndLoader
             // Escape
             else if (enemy.strategy.GetType() == typeof(StrategyEscape))
             {
-                StrategyEscape escape = (StrategyEscape)(object)enemy.strategy;
+                StrategyEscape escape = (StrategyEscape)enemy.strategy;
                 saveDataEnemy.strategyEscape = new SaveDataStrategyEscape();
 
                 saveDataEnemy.strategyEscape.waitCounter = escape.waitCounter;
@@ -198,7 +198,7 @@ public static class SaveAndLoader
             // Dark
             else if (enemy.strategy.GetType() == typeof(StrategyDark))
             {
-                StrategyDark dark = (StrategyDark)(object)enemy.strategy;
+                StrategyDark dark = (StrategyDark)enemy.strategy;
                 saveDataEnemy.strategyDark = new SaveDataStrategyDark();
 
                 saveDataEnemy.strategyDark.waitCounter = dark.waitCounter;
