@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class Player : Character
 {
-	public new enum HungryState
+	public enum HungryState
 	{
 		None = 0, //満腹
 		NoticedFirst = 1, //通知1
