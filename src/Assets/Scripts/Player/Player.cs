@@ -144,11 +144,11 @@ public class Player : Character
 		Vector2 direction = Utility.GetDirection(GetDirectionType());
 		List<Vector2> result = new List<Vector2>();
 		int attackRangeAmount = GetAttackRangeAmount();
-		foreach (Vector2 vector2 in Utility.GetDirectionList(GetAttackRange(), direction))
+		foreach (Vector2 rangeDirection in Utility.GetDirectionList(GetAttackRange(), direction))
 		{
 			for (int i = 1; i <= attackRangeAmount; i++)
 			{
-				result.Add(vector2 * i + this.GetPosition());
+				result.Add(rangeDirection * i + this.GetPosition());
 			}
 		}
 		return result;
