@@ -39,7 +39,7 @@ public class DamageNumber : MonoBehaviour
         MyDebug.Log("digit:" + digitList.Count);
     }
 
-    IEnumerator IAnimation()
+    IEnumerator CAnimation()
     {
         // 揺れるアニメーション
         float[] positionLlist = new float[] {
@@ -78,7 +78,7 @@ public class DamageNumber : MonoBehaviour
         }
         gameObject.SetActive(true);
         this.callback = callback;
-        StartCoroutine(IAnimation());
+        StartCoroutine(CAnimation());
     }
 
     void SetMiss()

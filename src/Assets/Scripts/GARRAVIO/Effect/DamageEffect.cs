@@ -15,7 +15,7 @@ public class DamageEffect : MonoBehaviour
         image = GetComponent<Image>();
     }
 
-    IEnumerator IPlay(Sprite[] sprites)
+    IEnumerator CPlay(Sprite[] sprites)
     {
         foreach (Sprite sprite in sprites) {
             image.sprite = sprite;
@@ -34,6 +34,6 @@ public class DamageEffect : MonoBehaviour
         isPlay = true;
         gameObject.SetActive(true);
         GetComponent<RectTransform>().anchoredPosition = Utility.GetRawPosition(viewPosition);
-        StartCoroutine(IPlay(sprites));
+        StartCoroutine(CPlay(sprites));
     }
 }
