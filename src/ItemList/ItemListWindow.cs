@@ -29,7 +29,7 @@ public class ItemListWindow : MonoBehaviour
     public delegate int CalcPrice(Item item);
 
     PopupWindow popupWindow;
-    Action<Item> useItemAction2;
+    Action<Item> selectedItemAction;
     Item targetItem;
     UnityAction<Item> targetAction;
 
@@ -48,11 +48,11 @@ public class ItemListWindow : MonoBehaviour
         {
             SetItemObject(item, delegate
             {
-                UseItem2(item);
+                UseSelectedItem(item);
             });
         }
 
-        useItemAction2 = callbackAction;
+        selectedItemAction = callbackAction;
 
         popupWindow.Open("対象のアイテムを選択", "説明");
     }
@@ -142,9 +142,9 @@ public class ItemListWindow : MonoBehaviour
         }
     }
 
-    public void UseItem2(Item targetItem)
+    public void UseSelectedItem(Item targetItem)
     {
-        useItemAction2(targetItem);
+        selectedItemAction(targetItem);
         popupWindow.Close();
     }
 

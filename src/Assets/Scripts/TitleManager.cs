@@ -54,15 +54,15 @@ public class TitleManager : MonoBehaviour
 
     void JudgeTownOrDungeon()
     {
-        var btn = popup.AddButton("はい");
-        btn.onClick.AddListener(() =>
+        var yesButton = popup.AddButton("はい");
+        yesButton.onClick.AddListener(() =>
         {
             popup.Close();
             GoToDungeon();
         });
 
-        var btn2 = popup.AddButton("いいえ");
-        btn2.onClick.AddListener(() =>
+        var noButton = popup.AddButton("いいえ");
+        noButton.onClick.AddListener(() =>
         {
             popup.AddCloseListener(ShowConfirmPopup);
             popup.Close();
@@ -80,15 +80,15 @@ public class TitleManager : MonoBehaviour
 
     void ShowConfirmPopup()
     {
-        var btn = confirmPopup.AddButton("はい");
-        btn.onClick.AddListener(() =>
+        var yesButton = confirmPopup.AddButton("はい");
+        yesButton.onClick.AddListener(() =>
         {
             confirmPopup.Close();
             SaveAndLoader.DeleteDungeonSaveData(0);
             GoToTown();
         });
-        var btn2 = confirmPopup.AddButton("いいえ");
-        btn2.onClick.AddListener(() =>
+        var noButton = confirmPopup.AddButton("いいえ");
+        noButton.onClick.AddListener(() =>
         {
             confirmPopup.Close();
         });
