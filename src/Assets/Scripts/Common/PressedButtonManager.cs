@@ -20,17 +20,17 @@ public class PressedButtonManager {
 
         //当たり判定するためのボタンの座標を取ってくる
         RectTransform rectTransform = this.buttonDirectionChange.GetComponent<RectTransform> ();
-        Vector3 vector3 = rectTransform.root.GetComponent<RectTransform> ().localScale;
-        rectDirectionChange = new Rect (rectTransform.position.x, rectTransform.position.y, rectTransform.sizeDelta.x * vector3.x, rectTransform.sizeDelta.y * vector3.y);
+        Vector3 rootScale = rectTransform.root.GetComponent<RectTransform> ().localScale;
+        rectDirectionChange = new Rect (rectTransform.position.x, rectTransform.position.y, rectTransform.sizeDelta.x * rootScale.x, rectTransform.sizeDelta.y * rootScale.y);
 
         RectTransform stepTransform = this.buttonStep.GetComponent<RectTransform> ();
-        rectStep = new Rect (stepTransform.position.x, stepTransform.position.y, stepTransform.sizeDelta.x * vector3.x, stepTransform.sizeDelta.y * vector3.y);
+        rectStep = new Rect (stepTransform.position.x, stepTransform.position.y, stepTransform.sizeDelta.x * rootScale.x, stepTransform.sizeDelta.y * rootScale.y);
 
         rectDirectionList = new Rect[(int) buttonDirectionlist.Length];
 
         for (int i = 0; i < buttonDirectionlist.Length; i++) {
             RectTransform rectTransformDirectionList = this.buttonDirectionlist[i].GetComponent<RectTransform> ();
-            rectDirectionList[i] = new Rect (rectTransformDirectionList.position.x, rectTransformDirectionList.position.y, rectTransformDirectionList.sizeDelta.x * vector3.x, rectTransformDirectionList.sizeDelta.y * vector3.y);
+            rectDirectionList[i] = new Rect (rectTransformDirectionList.position.x, rectTransformDirectionList.position.y, rectTransformDirectionList.sizeDelta.x * rootScale.x, rectTransformDirectionList.sizeDelta.y * rootScale.y);
         }
 
         MyDebug.Log ("当たり判定：" + rectDirectionChange);
