@@ -119,7 +119,7 @@ public class PopupWindow : MonoBehaviour {
     }
 
     public Button AddButton (string text, bool is_double_line = false) {
-        Button button = Instantiate (prefabButton, buttonArea.transform, true) as Button;
+        Button button = Instantiate (prefabButton, buttonArea.transform, true);
         buttonClose.transform.SetParent (null);
         buttonClose.transform.SetParent (buttonArea.transform);
 

@@ -26,7 +26,7 @@ public class PressedButtonManager {
         RectTransform stepTransform = this.buttonStep.GetComponent<RectTransform> ();
         rectStep = new Rect (stepTransform.position.x, stepTransform.position.y, stepTransform.sizeDelta.x * rootScale.x, stepTransform.sizeDelta.y * rootScale.y);
 
-        rectDirectionList = new Rect[(int) buttonDirectionlist.Length];
+        rectDirectionList = new Rect[buttonDirectionlist.Length];
 
         for (int i = 0; i < buttonDirectionlist.Length; i++) {
             RectTransform rectTransformDirectionList = this.buttonDirectionlist[i].GetComponent<RectTransform> ();

@@ -92,7 +92,7 @@ public class ViewShop : ATownView
                 },
                 useAction = (item) => {
                     if (GlobalData.money >= getPrice(item)) {
-                        if (this.TownManager.AddItem((Item)item.Copy())) {
+                        if (this.TownManager.AddItem(item.Copy())) {
                             GlobalData.money -= getPrice(item);
                             this.TownManager.UpdatePosessionMoney();
                             SaveAndLoader.SaveGlobalData();
