@@ -96,8 +96,6 @@ public class DamageNumber : MonoBehaviour
 
     void SetNumber(int number, bool healFlag)
     {
-        char[] chars=number.ToString().ToCharArray();
-
         for(int i = 0; i < digitList.Count; i++)
         {
             var index = digitList.Count - i - 1;

@@ -66,13 +66,12 @@ public class ViewShop : ATownView
         tmpMessages.Add("セールなんてやらないよ。");
         tmpMessages.Add("アイテムを沢山揃えてるよ。買っていきな。");
         tmpMessages.Add("アイテムを一括売却する前に、必ず大事なアイテムを倉庫のじいさんに預けるんじゃぞ。");
-        List<string> tmpMessages2 = tmpMessages;
 
         return new TownManager.TownInfo()
         {
             placeName = "ショップ",
             personName = "ばばあ",
-            personMessage = tmpMessages2[Utility.GetRandom(0, tmpMessages2.Count)],
+            personMessage = tmpMessages[Utility.GetRandom(0, tmpMessages.Count)],
             personSpriteNum = 4,
             symbolName = "map_shop",
         };

@@ -31,13 +31,12 @@ public class ViewStorage : ATownView
         tmpMessages.Add("何の用だね。");
         tmpMessages.Add("アイテムは" + 30 + "個まで預けられるんじゃ。");
         tmpMessages.Add("大事なアイテムは預けるといいぞい。");
-        List<string> tmpMessages2 = tmpMessages;
 
         return new TownManager.TownInfo()
         {
             placeName = "アイテム倉庫",
             personName = "じじい",
-            personMessage = tmpMessages2[Utility.GetRandom(0, tmpMessages2.Count)],
+            personMessage = tmpMessages[Utility.GetRandom(0, tmpMessages.Count)],
             personSpriteNum = 2,
             symbolName = "map_storage",
         };

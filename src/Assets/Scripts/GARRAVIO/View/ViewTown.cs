@@ -42,7 +42,6 @@ public class ViewTown : ATownView
         tmpMessages.Add("ショップや倉庫を活用してね。");
         tmpMessages.Add("ダンジョンで死んでしまうとアイテムやマニーがすべて無くなるの。\nでも帰還の巻物があればすべて持ち帰ることができるわ。");
         tmpMessages.Add("マニーはダンジョンでは使えないの。\nだからマニーを持ち込むことはできないわ。");
-        List<string> tmpMessages2 = tmpMessages;
         if (GlobalData.playerReturnType == Const.PlayerReturnType.Alive) {
             tmpMessage = "おかえりなさい！";
         }
@@ -54,7 +53,7 @@ public class ViewTown : ATownView
         }
         else {
 
-            tmpMessage = tmpMessages2[Utility.GetRandom(0, tmpMessages2.Count)];
+            tmpMessage = tmpMessages[Utility.GetRandom(0, tmpMessages.Count)];
         }
 
         
