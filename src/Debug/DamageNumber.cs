@@ -49,7 +49,7 @@ public class DamageNumber : MonoBehaviour
         for (int i = 0; i < positionLlist.Length; i++)
         {
             var yOff = positionLlist[i] + 0.2f;
-            rectTransform.anchoredPosition = originPosition + new Vector2(0, yOff) * 154.28f;
+            rectTransform.anchoredPosition = originPosition + new Vector2(0, yOff) * Utility.CellSize;
             yield return new WaitForSeconds(0.02f);
         }
 

@@ -33,7 +33,7 @@ public class Generator : MonoBehaviour {
         image.transform.SetParent (mapObjectContainer);
         image.transform.SetAsFirstSibling ();
         //画像サイズの調整をする
-        image.GetComponent<RectTransform> ().sizeDelta = new Vector2 (154.28f, 154.28f);
+        image.GetComponent<RectTransform> ().sizeDelta = new Vector2 (Utility.CellSize, Utility.CellSize);
         image.GetComponent<RectTransform> ().localScale = Vector3.one;
         return image;
     }
