@@ -103,12 +103,13 @@ public class DungeonTests
         Assert.DoesNotContain("階段を降りますか？", Play("tap いいえ"));
 
         hero.SetPosition(stairs);
+        DungeonMap first = Map;
         Text title = Get<Text>(Get<Fader>(Get<object>("dungeonUIManager"), "fader"), "title");
         Assert.Contains("はじまりの洞窟\n地下2階", Watch(() => Play("tap 足元", "tap はい"), title));
         Assert.Contains("地下2階", Host.Run("show"));
         // 3階へは広告 (その場で閉じる) のあとで
         Vector2 next = Cells().First(p => Map.GetOrnamentType(p) == Const.OrnamentType.DownStairs);
-        Assert.NotEqual(stairs, next);
+        Assert.NotSame(first, Map);
         hero.SetPosition(next);
         Assert.Contains("地下3階", Play("tap 足元", "tap はい"));
         // 広告が読み込めない (通信できない) ときは広告なしで6階へ
