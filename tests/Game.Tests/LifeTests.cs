@@ -21,6 +21,13 @@ public class LifeTests
         return Play("touch " + direction, "wait 2");
     }
 
+    // A step with no enemy about (one can appear at the end of any turn and get in the way).
+    static string StepAlone(Const.DirectionTYPE direction)
+    {
+        RemoveEnemies();
+        return Step(direction);
+    }
+
     static IEnumerator LiftOnMove(Vector2 from)
     {
         while (Hero.GetPosition() == from) yield return null;
@@ -59,7 +66,7 @@ public class LifeTests
         for (int i = 0; i < 30 && seen.Count < 2; i++)
         {
             Hero.AddHP(99);
-            string screen = Step(direction);
+            string screen = StepAlone(direction);
             Assert.Contains("毒矢の罠を踏んだ。", screen);
             seen.Add(screen.Contains("罠は発動しなかった。") ? "failed" : screen.Contains("のダメージを受けた！") ? "hit" : "?");
             Step(back);
@@ -71,7 +78,7 @@ public class LifeTests
         for (int i = 0; i < 30 && !broken.Contains("罠は壊れた。"); i++)
         {
             Hero.AddHP(99);
-            broken = Step(direction);
+            broken = StepAlone(direction);
             if (!broken.Contains("罠は壊れた。")) Step(back);
         }
         Assert.Contains("罠は壊れた。", broken);
@@ -90,29 +97,31 @@ public class LifeTests
         GlobalData.IsInitHungry = false;
         Const.DirectionTYPE direction = FreeDirection(), back = (Const.DirectionTYPE)(7 - (int)direction);
         Hero.SubHungry(Hero.GetHungry() - 3010);
-        Assert.Contains("お腹が空いてきた…", Step(direction));
+        Assert.Contains("お腹が空いてきた…", StepAlone(direction));
         Assert.Equal(3000, Hero.GetHungry());
-        Assert.DoesNotContain("お腹が空いてきた…", Step(back));
+        Assert.DoesNotContain("お腹が空いてきた…", StepAlone(back));
         Hero.SubHungry(Hero.GetHungry() - 1010);
-        Assert.Contains("ものすごくお腹が空いてきた…", Step(direction));
+        Assert.Contains("ものすごくお腹が空いてきた…", StepAlone(direction));
         Hero.SubHungry(Hero.GetHungry());
-        Assert.Contains("お腹が空きすぎて死にそう…！", Step(back));
-        Assert.Contains("早く何か食べないと…！", Step(direction));
-        Assert.Contains("死んでしまう…！", Step(back));
+        Assert.Contains("お腹が空きすぎて死にそう…！", StepAlone(back));
+        Assert.Contains("早く何か食べないと…！", StepAlone(direction));
+        Assert.Contains("死んでしまう…！", StepAlone(back));
         int hp = Hero.GetHP();
-        Step(direction);
+        StepAlone(direction);
         Assert.Equal(hp - 1, Hero.GetHP());
+        RemoveEnemies();
         Item bread = Hero.itemList.First(item => item.master.id == 601);
         Assert.Contains("ばかでかパンを食べた。\n満腹度が100回復した。", Use(bread, "食べる"));
         Hero.AddHungry(100);
         var more = new Item(601, true);
         Hero.AddItem(more);
+        RemoveEnemies();
         Use(more, "食べる");
         Assert.Equal(11000, Hero.GetMaxHungry());
         Hero.SubHungry(Hero.GetHungry());
         Hero.hungryState = Player.HungryState.NoticedThird3;
         Hero.SubHP(Hero.GetHP() - 1);
-        Assert.Contains("勇者は死んでしまった！", Step(back)); // 餓死
+        Assert.Contains("勇者は死んでしまった！", StepAlone(back)); // 餓死
         Assert.Contains("死んでしまいました", Play("wait 3"));
     }
 
