@@ -101,6 +101,13 @@ public class DungeonTests
         Tap((Const.DirectionTYPE)(7 - (int)into)); // 答えるまでは動けない
         Assert.Equal(stairs, hero.GetPosition());
         Assert.DoesNotContain("階段を降りますか？", Play("tap いいえ"));
+        // 鈍足で乗ったとき (答えるまでに行動できないターンをはさむ) も同じ
+        hero.SetStatusEffect(Const.ItemEffectType.Slow, 10);
+        Tap((Const.DirectionTYPE)(7 - (int)into));
+        Assert.Contains("階段を降りますか？", Tap(into));
+        Tap((Const.DirectionTYPE)(7 - (int)into));
+        Assert.Equal(stairs, hero.GetPosition());
+        Play("tap いいえ");
 
         hero.SetPosition(stairs);
         DungeonMap first = Map;

@@ -59,6 +59,7 @@ public partial class DungeonManager : MonoBehaviour
     List<ItemListWindow.UseAction> useActionList;
 
     Vector2 nextDirectionPosition;
+    Ornament walkedUnderfoot; // 歩いて乗った足元（鈍足などで行動できないターンをはさんでも、プレイヤーのターンまで覚えておく）
 
     [SerializeField]
     DebugSaveAndLoadPopup debugSaveAndLoadPopup;

@@ -395,7 +395,7 @@ public partial class DungeonManager : MonoBehaviour
         // プレイヤーが前回座標から移動したなら
         if (player.IsWalked())
         {
-            underfoot = FindUnderfoot();
+            walkedUnderfoot = FindUnderfoot();
         }
 
         // 一定の確率でランダムに敵を生成する
@@ -438,6 +438,8 @@ public partial class DungeonManager : MonoBehaviour
 
         if (player.IsActive())
         {
+            underfoot = walkedUnderfoot;
+            walkedUnderfoot = null;
             player.ProcessTurn(); // プレイヤーに自然回復処理を加えたりする
             player.UpdateHungryStatus();
 
