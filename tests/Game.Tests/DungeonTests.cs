@@ -95,7 +95,7 @@ public class DungeonTests
         Player hero = EnterWithoutEnemies();
         Vector2 stairs = Cells().First(p => Map.GetOrnamentType(p) == Const.OrnamentType.DownStairs);
         Const.DirectionTYPE into = Enumerable.Range(0, 8).Select(d => (Const.DirectionTYPE)d)
-            .First(d => Map.IsSpace(stairs - Utility.GetDirection(d)) && Utility.IsReachable(Map, stairs - Utility.GetDirection(d), stairs));
+            .First(d => Map.IsSpace(stairs - Utility.GetDirection(d)) && Map.GetOrnament(stairs - Utility.GetDirection(d)) == null && Utility.IsReachable(Map, stairs - Utility.GetDirection(d), stairs));
         hero.SetPosition(stairs - Utility.GetDirection(into));
         Assert.Contains("階段を降りますか？", Tap(into));
         Tap((Const.DirectionTYPE)(7 - (int)into)); // 答えるまでは動けない

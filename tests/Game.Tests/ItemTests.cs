@@ -106,9 +106,9 @@ public class ItemTests
             Call("GenerateEnemy", neighbour, false, false, true, true);
         }
         Enemies.ForEach(v => v.SetFreeze(true));
-        int count = Enemies.Count;
+        int count = Enemies.FindAll(v => Utility.IsExistAroundPosition(boxed, v)).Count; // ターンの終わりに離れた所へ湧く敵は数えない
         Use(staffs[2], "振る");
-        Assert.Equal(count, Enemies.Count);
+        Assert.Equal(count, Enemies.FindAll(v => Utility.IsExistAroundPosition(boxed, v)).Count);
         Assert.False(Get<bool>("isUpdate"));
     }
 
